@@ -1,0 +1,9 @@
+namespace PrivaNia.Downloads
+{
+    public enum DownloaderLogType
+    {
+        Log,
+        Warning,
+        Error
+    }
+}

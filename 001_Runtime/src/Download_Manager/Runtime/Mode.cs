@@ -1,0 +1,8 @@
+namespace PrivaNia.Downloads
+{
+    public enum Mode
+    {
+        ToDisk,
+        ToMemory
+    }
+}
