@@ -386,7 +386,7 @@ public class PanoramaManager : Manager<PanoramaManager>
     private void UpdateVRButtons(Tile tile)
     {
         home.SetActive(Settings.SupportVRMode && (Master.Instance.TileManager.GetActiveTileList().Count > 1));
-        homeTablet.SetActive(CameraSwitcher.CurrentCameraMode == CameraSwitcher.CameraMode.DoubleScreen && Settings.SupportVRMode && (Master.Instance.TileManager.GetActiveTileList().Count > 1));
+        homeTablet.SetActive(CameraSwitcher.CurrentCameraMode == CameraSwitcher.CameraMode.DuoScreen && Settings.SupportVRMode && (Master.Instance.TileManager.GetActiveTileList().Count > 1));
 
         if (Master.Instance.TileManager.VRImageTileList.Count <= 1)
         {

@@ -196,7 +196,7 @@ public class BackgroundChange : Manager<BackgroundChange>
         string error = null;
         Downloader dld = Downloader.New(null, s => error = s,
             new DownloaderArgs[] { new DownloaderArgs(localURL, webURL,
-                Path.Combine(Application.temporaryCachePath, "menubackground"), Mode.Normal) });
+                Path.Combine(Application.temporaryCachePath, "menubackground"), Mode.ToDisk) });
 
         while (!dld.IsDone)
             yield return null;

@@ -52,7 +52,7 @@ public class VRButtonMenu : MonoBehaviour
             return;
         }
 
-	    if( !Manager<Settings>.Instance.VRMenuButtonsAlwaysOn && CameraSwitcher.CurrentCameraMode == CameraMode.Ortho )
+	    if( !Manager<Settings>.Instance.VRMenuButtonsAlwaysOn && CameraSwitcher.CurrentCameraMode == CameraSwitcher.CameraMode.DuoScreen )
 	    {
 		    if( Manager<VideoManager>.Instance.IsPlaying || Manager<VideoManager>.Instance.IsRestarting )
 		    {

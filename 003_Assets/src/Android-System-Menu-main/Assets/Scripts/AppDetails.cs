@@ -1,4 +1,3 @@
-using PrivaNia.Downloads.Util;
 using System.Collections;
 using System.Globalization;
 using System.IO;
@@ -142,15 +141,15 @@ public class AppDetails : MonoBehaviour
 
                     if (!string.IsNullOrEmpty(localData.SplashScreen.Timestamp) && string.IsNullOrEmpty(webData.SplashScreen.Timestamp))
                     {
-                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/splashscreen.mp4");
-                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/splashscreen.jpg");
+                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/SplashScreen.mp4");
+                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/SplashScreen.jpg");
                     }
                     else if (!string.IsNullOrEmpty(localData.SplashScreen.Timestamp) && !string.IsNullOrEmpty(webData.SplashScreen.Timestamp) &&
                         localData.SplashScreen.Timestamp != webData.SplashScreen.Timestamp)
                     {
                         Debug.Log("SplashScreen is old, deleting it");
-                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/splashscreen.jpg");
-                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/splashscreen.mp4");
+                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/SplashScreen.jpg");
+                        Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/SplashScreen.mp4");
                     }
 
                     Manager<Cache>.Instance.WriteToDisk(localURL, webDocument);
@@ -231,8 +230,8 @@ public class AppDetails : MonoBehaviour
     void InitializeData (Data appData)
     {
         string logoPath = Application.persistentDataPath + "/menulogo." + appData.Logo.Extension;
-        string splashpathJpg = Application.persistentDataPath + "/splashscreen.jpg";
-        string splashpathMp4 = Application.persistentDataPath + "/splashscreen.mp4";
+        string splashpathJpg = Application.persistentDataPath + "/SplashScreen.jpg";
+        string splashpathMp4 = Application.persistentDataPath + "/SplashScreen.mp4";
         string menupath = Application.persistentDataPath + "/menubackground.jpg";
         string spherebackgroundpath = Application.persistentDataPath + "/spherebackground.jpg";
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ZenvoDex.Configuration.xml;
-using S2VR.Controls;
 using UnityEngine;
 using UnityEngine.Analytics;
 

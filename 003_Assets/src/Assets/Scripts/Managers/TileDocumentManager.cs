@@ -372,6 +372,8 @@ public class TileDocumentManager : MonoBehaviour
             cache.DeleteFile(obsoleteVrContent.LeftPath);
             cache.DeleteFile(obsoleteVrContent.RightPath);
             cache.DeleteFile(obsoleteVrContent.CachedVRSoundPath);
+            for (var suffix = TargetVideoResolutionSuffix._960p; obsoleteVrContent.Extension == "mp4" && Enum.IsDefined(typeof(TargetVideoResolutionSuffix), suffix); suffix++)
+                cache.DeleteFile(string.Format("{0}{1}_L.mp4", obsoleteVrContent.CachedVRContentPath, suffix));
         }
         
         InstantSetData(compareDataXmlString);
@@ -520,7 +522,7 @@ public class TileDocumentManager : MonoBehaviour
 
         public string CachedSoundFilePath
         {
-            get { return string.Format("{0}/{1}/Sound_Object_{1}.mp3", Application.persistentDataPath, ID); }
+            get { return string.Format("{0}/{1}/sound_object_{1}.mp3", Application.persistentDataPath, ID); }
         }
 
         public string GetDescription()
@@ -623,12 +625,12 @@ public class TileDocumentManager : MonoBehaviour
 
         public string CachedVRSoundPath
         {
-            get { return string.Format("{0}{1}/Sound_VRImage_{2}.mp3", Application.persistentDataPath, collectionFolder, ID); }
+            get { return string.Format("{0}/{1}/sound_vrimage_{2}.mp3", Application.persistentDataPath, collectionFolder, ID); }
         }
 
         public string CachedTBESoundPath
         {
-            get { return string.Format("{0}{1}/{2}.tbe", Application.persistentDataPath, collectionFolder, ID); }
+            get { return string.Format("{0}/{1}/{2}.tbe", Application.persistentDataPath, collectionFolder, ID); }
         }
         
         public string CachedSubtitlePaths

@@ -97,7 +97,7 @@ public class SphereBackgroundManager : Manager<SphereBackgroundManager> {
 		var dld = Downloader.New(
 			null, s => error = s,
 			new DownloaderArgs(
-				localURL, webURL, Path.Combine(Application.temporaryCachePath, "sphere"), Mode.KeepCacheFile
+				localURL, webURL, Path.Combine(Application.temporaryCachePath, "sphere"), Mode.ToDisk
 			)
 		);
 		while (!dld.IsDone) {

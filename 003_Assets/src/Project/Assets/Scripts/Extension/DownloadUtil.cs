@@ -335,7 +335,7 @@ public static IEnumerator DownloadThumbnail(string url, RawImage thumbnailImage,
     /// <param name="url"></param>
     /// <param name="insertString"></param>
     /// <returns></returns>
-    public static IEnumerator DownloadXmlDocument(string url, Action<string> insertString, bool local)
+    public static IEnumerator DownloadXmlDocument(string url, Action<string> insertString, bool local = false)
     {
         if (Debug.isDebugBuild && DebugDownloader)
         {

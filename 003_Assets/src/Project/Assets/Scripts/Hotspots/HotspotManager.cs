@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ImageViewer;
 using ZenvoDex.Analytics;
 using UnityEngine;
 using UnityEngine.UI;

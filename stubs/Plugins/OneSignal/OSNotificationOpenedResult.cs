@@ -1,0 +1,4 @@
+// Stand-in for OneSignal's OSNotificationOpenedResult: the app's handler reads none of its members.
+public class OSNotificationOpenedResult
+{
+}
