@@ -38,8 +38,10 @@ namespace Lanneza
                 return;
             }
 
-            // Angle of the circle part between the start and the new position
+            // Angle of the circle part between the start and the new position, signed the short way round
             float angle = Quaternion.Angle(Quaternion.LookRotation(fromPivot), Quaternion.LookRotation(toPivot));
+            if (Vector3.Cross(fromPivot, toPivot).y < 0)
+                angle = -angle;
 
             newRotation = (Quaternion.Euler(0, angle, 0) * obj.rotation).eulerAngles;
             rotateAround = pivot;
