@@ -15,7 +15,7 @@ namespace Tests.Jobs
     /// </summary>
     public sealed class App : IDisposable
     {
-        public const string Address = "127.0.0.30";
+        public static readonly string Address = Environment.GetEnvironmentVariable("TEST_SERVER_ADDRESS") ?? "127.0.0.30";
         public const string OfflineAddress = "127.0.0.31";
         public const float Step = 1f / 20f;
 

@@ -19,5 +19,46 @@ namespace Tests.Jobs
                 Assert.Contains("TutorialOverlay", screen);
             }
         }
+
+        [Fact]
+        public void NextStartWithTheServerStoppedUsesTheCache()
+        {
+            using (App app = new App().Start())
+            {
+                app.Start(online: false, until: () => UnityEngine.Object.FindObjectOfType<SplashManager>() != null);
+                app.RunUntil(() => app.Show().Contains("SplashImage image=SplashScreen.jpg"), 5);
+                app.RunUntil(() => Manager<AppInitialization>.Instance == null);
+
+                string screen = app.Show();
+                Assert.Contains("texture={data}/12/12_object.jpg", screen);
+                Assert.Contains("Villa Zonneveld / € 250.000,-", screen);
+                Assert.Contains("Harbour tour", screen);
+            }
+        }
+
+        [Fact]
+        public void AnErrorOrMalformedDocumentStillReachesTheMenu()
+        {
+            using (App app = new App())
+            {
+                string api = Path.Combine(app.Content, "api", "0d5c1f7e-3a9b-4c2e-9f00-5a1b2c3d4e5f");
+                File.WriteAllText(Path.Combine(api, "getcontactdetails.xml"), "<data><timestamp>7</timest");
+                File.WriteAllText(Path.Combine(api, "getappdetails.xml"), "<data><error>Unknown customer id</error></data>");
+                app.Start();
+
+                Assert.Contains("Villa Zonneveld / € 250.000,-", app.Show());
+                Assert.False(File.Exists(Path.Combine(app.Data, "ContactDetails.xml")));
+            }
+        }
+
+        [Fact]
+        public void BootToFirstContentOpensTheFirstObjectsFirstContent()
+        {
+            using (App app = new App().Start(configure: o => o.BootToFirstContent = true))
+            {
+                app.RunUntil(() => app.Show().Contains("101_L.jpg"));
+                Assert.Contains("vrImageStart", app.Output.ToString());
+            }
+        }
     }
 }
