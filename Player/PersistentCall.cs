@@ -2,11 +2,13 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
 /// A listener that the scene wired in the inspector (Unity's persistent call): when the object wakes up, the call is added
-/// to the Button's onClick, the Toggle's, InputField's or Dropdown's onValueChanged on the same object.
+/// to the Button's onClick, the Toggle's, InputField's or Dropdown's onValueChanged on the same object; or it is an
+/// EventTrigger's entry for a pointer event (PointerDown, PointerUp) that the pointer raises on the object.
 /// The target is a serialized reference, so a copy of a prefab calls its own copy of the target.
 /// </summary>
 public class PersistentCall : MonoBehaviour
@@ -26,12 +28,14 @@ public class PersistentCall : MonoBehaviour
     private bool useBoolArgument;
     [SerializeField]
     private bool boolArgument;
+    [SerializeField]
+    private string pointerEvent;
     #endregion
 
     /// <summary>
     /// Adds a persistent call to the given object (to be done while the object is asleep, as a scene does).
     /// </summary>
-    public static PersistentCall Add(GameObject source, Component target, string method, UnityEngine.Object objectArgument = null, int? intArgument = null, bool? boolArgument = null)
+    public static PersistentCall Add(GameObject source, Component target, string method, UnityEngine.Object objectArgument = null, int? intArgument = null, bool? boolArgument = null, string pointerEvent = null)
     {
         PersistentCall call = source.AddComponent<PersistentCall>();
         call.target = target;
@@ -41,11 +45,30 @@ public class PersistentCall : MonoBehaviour
         call.intArgument = intArgument.GetValueOrDefault();
         call.useBoolArgument = boolArgument.HasValue;
         call.boolArgument = boolArgument.GetValueOrDefault();
+        call.pointerEvent = pointerEvent;
         return call;
     }
 
+    /// <summary>The pointer's event on the object: runs the calls wired to it with the event's data.</summary>
+    public static void RaisePointerEvent(GameObject source, string pointerEvent)
+    {
+        foreach (PersistentCall call in source.GetComponentsInChildren<PersistentCall>())
+            if (call.gameObject == source && call.pointerEvent == pointerEvent)
+                call.Call(new BaseEventData(EventSystem.current));
+    }
+
+    [NonSerialized]
+    private bool wired;
+
+    /// <summary>Adds the call to the event once: at wake-up, or before for an object that sleeps (see SceneBuilder.Bind).</summary>
     public void Awake()
     {
+        if (wired)
+            return;
+        wired = true;
+        if (!string.IsNullOrEmpty(pointerEvent))
+            return;
+
         Button button = GetComponent<Button>();
         if (button != null)
         {

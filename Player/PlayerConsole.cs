@@ -11,8 +11,8 @@ using UnityEngine.UI;
 /// <summary>
 /// The player's commands, one a line, run on the frame loop's thread between frames. A command that needs frames
 /// (swipe, wait) goes on over the next frames; the next command waits for it.
-/// show | tap NAME | type NAME TEXT | key escape | tilt portrait|landscape | swipe left|right | look NAME | magnet |
-/// notify | wait SECONDS | quit
+/// show | tap NAME | type NAME TEXT | key escape | tilt portrait|landscape | swipe left|right | look NAME | drag NAME FRACTION |
+/// magnet | notify | wait SECONDS | quit
 /// NAME is an object's name, NAME[n] the n-th active object of that name (as show numbers them), or the text of a
 /// button's label or of a text.
 /// </summary>
@@ -107,6 +107,10 @@ public class PlayerConsole
             case "look":
                 Look(rest);
                 break;
+            case "drag":
+                foreach (object frame in Drag(rest))
+                    yield return frame;
+                break;
             case "magnet":
                 MagnetSensor.Pull();
                 break;
@@ -125,7 +129,7 @@ public class PlayerConsole
                 EngineHost.RequestQuit();
                 break;
             case "help":
-                output.WriteLine("show | tap NAME | type NAME TEXT | key escape | tilt portrait|landscape | swipe left|right | look NAME | magnet | notify | wait SECONDS | quit");
+                output.WriteLine("show | tap NAME | type NAME TEXT | key escape | tilt portrait|landscape | swipe left|right | look NAME | drag NAME FRACTION | magnet | notify | wait SECONDS | quit");
                 break;
             default:
                 throw new ArgumentException("unknown command " + command + " (help lists them)");
@@ -246,6 +250,41 @@ public class PlayerConsole
             Input.SetTouches(new Touch { position = new Vector2(x, y), phase = phases[i] });
             yield return null;
         }
+    }
+
+    /// <summary>
+    /// One finger pressing the middle of the object (a slider), moving to the fraction of its width over three frames and
+    /// letting go: the object's pointer events (PointerDown, PointerUp) are raised where it takes them.
+    /// </summary>
+    IEnumerable<object> Drag(string rest)
+    {
+        string[] words = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length != 2)
+            throw new ArgumentException("drag NAME FRACTION");
+        GameObject target = Find(words[0]);
+        float to = float.Parse(words[1], CultureInfo.InvariantCulture);
+        RectTransform rect = target.GetComponent<RectTransform>();
+        Func<float, Vector3> point = f => rect.position + rect.rotation * new Vector3((f - rect.pivot.x) * rect.sizeDelta.x * rect.lossyScale.x, 0f, 0f);
+        string blocked = BlockedBy(target);
+        for (Transform t = target.transform; t != null && blocked == null; t = t.parent)
+            if (t.GetComponent<CanvasGroup>() != null && !t.GetComponent<CanvasGroup>().blocksRaycasts)
+                blocked = "the hidden " + t.name;
+        if (blocked != null)
+            output.WriteLine("drag " + target.name + ": blocked by " + blocked);
+
+        Input.SetMouse(true, point(0.5f));
+        if (blocked == null)
+            PersistentCall.RaisePointerEvent(target, "PointerDown");
+        for (int i = 1; i <= 3; i++)
+        {
+            yield return null;
+            Input.SetMouse(true, point(Mathf.Lerp(0.5f, to, i / 3f)));
+        }
+        yield return null;
+        Input.SetMouse(false, point(to));
+        if (blocked == null)
+            PersistentCall.RaisePointerEvent(target, "PointerUp");
+        yield return null;
     }
 
     /// <summary>Turns the head (the camera the gaze is checked from) to face the object.</summary>
@@ -472,7 +511,12 @@ public class PlayerConsole
 
         VideoManager video = Manager<VideoManager>.Instance;
         if (video != null && video.Activated)
-            s.AppendLine(string.Format("video: {0} / {1} ms, {2}", video.CurrentPosition, video.VideoLength, video.IsPlaying ? "playing" : "paused"));
+        {
+            MediaPlayerCtrl player = video.GetComponent<MediaPlayerCtrl>();
+            s.AppendLine(string.Format(CultureInfo.InvariantCulture, "video: {0} / {1} ms, {2}; sound: video {3}{4}", video.CurrentPosition, video.VideoLength,
+                player.GetCurrentState() == MediaPlayerCtrl.MEDIAPLAYER_STATE.END ? "at its end" : video.IsPlaying ? "playing" : "paused", Inspector.Get<float>(player, "volume"),
+                video.decoder.playState == TBE.TBPlayState.TB_STATE_INVALID ? string.Empty : ", 3D " + video.decoder.volume + " at " + video.decoder.externalClock + " ms"));
+        }
 
         SubtitleManager subtitles = Manager<SubtitleManager>.Instance;
         if (subtitles != null && subtitles.SubtitleParent != null && subtitles.SubtitleParent.activeInHierarchy)
@@ -480,6 +524,10 @@ public class PlayerConsole
             Text line = subtitles.SubtitleParent.GetComponentsInChildren<Text>().FirstOrDefault();
             s.AppendLine("subtitle: \"" + (line != null ? OneLine(line.text) : string.Empty) + "\"");
         }
+
+        AudioSource sound = SoundEngine.Instance != null ? SoundEngine.Instance.GetComponent<AudioSource>() : null;
+        if (sound != null && sound.clip != null)
+            s.AppendLine(string.Format(CultureInfo.InvariantCulture, "sound: {0} {1}, volume {2:0.##}", sound.clip.name, sound.isPlaying ? "playing" : "stopped", sound.volume));
 
         // The active UI, with duplicate names numbered as Find takes them
         List<GameObject> active = AllObjects(true).ToList();
@@ -581,6 +629,9 @@ public class PlayerConsole
             parts.Add("image=" + (!string.IsNullOrEmpty(image.sprite.name) || image.sprite.texture == null ? image.sprite.name : TextureName(image.sprite.texture)));
         if (image != null && image.type == Image.Type.Filled)
             parts.Add("fill=" + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+        Graphic colored = go.GetComponent<IColorMaterial>() != null ? go.GetComponent<Graphic>() : null;
+        if (colored != null)
+            parts.Add(string.Format("color=#{0:X2}{1:X2}{2:X2}", (int)Math.Round(colored.color.r * 255f), (int)Math.Round(colored.color.g * 255f), (int)Math.Round(colored.color.b * 255f)));
 
         MediaPlayerCtrl movie = go.GetComponent<MediaPlayerCtrl>();
         if (movie != null)

@@ -25,6 +25,9 @@ public class PlayerOptions
 
     public bool Gyroscope = true;
 
+    /// <summary>On the mobile data network instead of a local (WiFi) network.</summary>
+    public bool MobileData;
+
     public SystemLanguage Language = SystemLanguage.English;
 
     /// <summary>Settings.UsePrepackagedClientMovieSplash: StreamingAssets/SplashScreen.mp4.</summary>

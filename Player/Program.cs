@@ -17,15 +17,17 @@ public static class Program
     const string DefaultGuid = "0d5c1f7e-3a9b-4c2e-9f00-5a1b2c3d4e5f";
     const string Usage =
         "Usage: Player [--data DIR] [--server ADDRESS] [--no-server] [--guid GUID] [--boot-first] [--tablet] [--no-gyro]\n" +
-        "              [--language NAME] [--packaged-video-splash] [--zenvodex-splash]\n" +
+        "              [--language NAME] [--packaged-video-splash] [--zenvodex-splash] [--mobile-data]\n" +
+        "              [--throttle BYTES_PER_SECOND]\n" +
         "Commands on standard input: show | tap NAME | type NAME TEXT | key escape | tilt portrait|landscape |\n" +
-        "              swipe left|right | look NAME | magnet | notify | wait SECONDS | quit";
+        "              swipe left|right | look NAME | drag NAME FRACTION | magnet | notify | wait SECONDS | quit";
 
     public static int Main(string[] args)
     {
         string contentFolder = Path.Combine(AppContext.BaseDirectory, "content");
         string address = DefaultAddress;
         bool startServer = true;
+        int bytesPerSecond = 0;
         PlayerOptions options = new PlayerOptions
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "vr-viewer-player"),
@@ -48,6 +50,8 @@ public static class Program
                     case "--language": options.Language = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), Value(args, ref i), true); break;
                     case "--packaged-video-splash": options.PackagedVideoSplash = true; break;
                     case "--zenvodex-splash": options.ZenvoDexSplash = true; break;
+                    case "--mobile-data": options.MobileData = true; break;
+                    case "--throttle": bytesPerSecond = int.Parse(Value(args, ref i), CultureInfo.InvariantCulture); break;
                     case "--help":
                     case "-h":
                         Console.WriteLine(Usage);
@@ -70,7 +74,7 @@ public static class Program
         ContentServer.Server server = null;
         if (startServer)
         {
-            server = new ContentServer.Server(address, contentFolder);
+            server = new ContentServer.Server(address, contentFolder) { BytesPerSecond = bytesPerSecond };
             try
             {
                 server.Start();

@@ -78,7 +78,7 @@ public class SceneBuilder
         Application.isEditor = false;
         Application.productName = options.ProductName;
         Application.systemLanguage = options.Language;
-        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.internetReachability = options.MobileData ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
 
         // The preferences are kept in the data folder, in the folder that a cache purge leaves alone
         Directory.CreateDirectory(Path.Combine(options.DataFolder, "Unity"));
@@ -127,6 +127,10 @@ public class SceneBuilder
         GameObject tutorialCanvas = Canvas("TutorialCanvas");
         GameObject windowCanvas = Canvas("WindowCanvas");
         windowCanvas.tag = "WindowCanvas";
+        FPS fps = Add<FPS>(Ui("FPSCounter", Canvas("DebugCanvas")));
+        fps.FPSCounter = fps.gameObject;
+        fps.FPSLabel = Label("FPSLabel", fps.gameObject, string.Empty);
+        Add<ShowDebugElement>(fps.gameObject);
 
         BuildManagers(managers);
         BuildPanorama();
@@ -144,6 +148,10 @@ public class SceneBuilder
 
         // Wake up
         Root.SetActive(true);
+
+        // The single screen cameras wake up with the scene, looking ahead, and wait off until the camera switcher chooses one
+        this["PanoRendererSingleGyro"].SetActive(false);
+        this["PanoRendererSingleSimple"].SetActive(false);
     }
 
     #endregion
@@ -170,7 +178,7 @@ public class SceneBuilder
         CardboardScaler(duoParent, left, right);
 
         GameObject single = Go("SingleCameras", cameras);
-        GameObject gyroParent = Go("PanoRendererSingleGyro", single, active: false);
+        GameObject gyroParent = Go("PanoRendererSingleGyro", single);
         Add<VROneSDKHead>(gyroParent);
         Add<VrHeadTracking>(gyroParent);
         Camera gyroCamera = Cam("SingleGyroCamera", gyroParent);
@@ -178,7 +186,7 @@ public class SceneBuilder
         gyroSimple.RotationAdditive = gyroParent.transform;
         gyroSimple.orbitAngleLimit = new Vector2(-85f, 85f);
 
-        GameObject simpleParent = Go("PanoRendererSingleSimple", single, active: false);
+        GameObject simpleParent = Go("PanoRendererSingleSimple", single);
         Camera simpleCamera = Cam("SingleSimpleCamera", simpleParent);
         SimpleCamera simple = Add<SimpleCamera>(simpleCamera.gameObject);
         simple.orbitAngleLimit = new Vector2(-85f, 85f);
@@ -192,6 +200,8 @@ public class SceneBuilder
             Holder(CameraContainer.SingleGyroCameraSet, CameraHolder.CameraSetup.Single, gyroParent, null, null, gyroCamera),
             Holder(CameraContainer.SingleSimpleCameraSet, CameraHolder.CameraSetup.Single, simpleParent, null, null, simpleCamera),
         });
+        // Touch turns the simple camera itself, not its parent
+        container.CamHolderList[2].RotatingObject = simpleCamera.transform;
 
         // The gaze pointer (shown on the canvas of each eye) and the head's view checks
         GameObject pointer = Go("CameraPointer", cameras);
@@ -481,9 +491,10 @@ public class SceneBuilder
         Add<CanvasGroup>(overlay);
         PanoramaManager panorama = Get<PanoramaManager>("PanoramaManager");
         CameraSwitcher switcher = Get<CameraSwitcher>("Cameras");
+        SubtitleManager subtitles = Get<SubtitleManager>("SubtitleManager");
         Btn("BackToMenuButton", overlay, "Back", (panorama, nameof(PanoramaManager.ReturnToMenu)));
-        Btn("CardboardToggleOn", overlay, "Cardboard on", (switcher, nameof(CameraSwitcher.ToggleCardboardMode)));
-        Btn("CardboardToggleOff", overlay, "Cardboard off", (switcher, nameof(CameraSwitcher.ToggleCardboardMode)));
+        Btn("CardboardToggleOn", overlay, "Cardboard on", (switcher, nameof(CameraSwitcher.ToggleCardboardMode)), (subtitles, nameof(SubtitleManager.UpdateCameraSet)));
+        Btn("CardboardToggleOff", overlay, "Cardboard off", (switcher, nameof(CameraSwitcher.ToggleCardboardMode)), (subtitles, nameof(SubtitleManager.UpdateCameraSet)));
         Btn("ToggleGyroButton", overlay, "Gyro", (switcher, nameof(CameraSwitcher.ToggleGyro)));
         GameObject tap = Btn("CardboardTapButton", overlay, null).gameObject;
         CardboardTap cardboardTap = Add<CardboardTap>(tap);
@@ -506,6 +517,9 @@ public class SceneBuilder
         Btn("MuteButton", controls, "Mute", (videoManager, nameof(VideoManager.Mute)));
         Image progress = Img("VideoProgress", controls);
         progress.type = Image.Type.Filled;
+        progress.rectTransform.sizeDelta = new Vector2(600f, 24f);
+        PersistentCall.Add(progress.gameObject, videoManager, nameof(VideoManager.Event_PointerDown), pointerEvent: "PointerDown");
+        PersistentCall.Add(progress.gameObject, videoManager, nameof(VideoManager.Event_PointerUp), pointerEvent: "PointerUp");
         GameObject autoProceed = Img("AutoProceedIcon", controls, MakeSprite("AutoProceedIcon")).gameObject;
         Inspector.Set(videoMediaUI,
             ("controlsCanvasGroup", controls.GetComponent<CanvasGroup>()),
@@ -535,7 +549,7 @@ public class SceneBuilder
         buttonMenu.ButtonCanvasGroup = Add<CanvasGroup>(holder);
         Btn("VRMenuBackButton", holder, "Back", (panorama, nameof(PanoramaManager.ReturnToMenu)));
         Btn("VRMenuPlayPauseButton", holder, "Play/Pause", (videoManager, nameof(VideoManager.PlayPause)));
-        Btn("VRMenuCardboardButton", holder, "Cardboard off", (switcher, nameof(CameraSwitcher.ToggleCardboardMode)));
+        Btn("VRMenuCardboardButton", holder, "Cardboard off", (switcher, nameof(CameraSwitcher.ToggleCardboardMode)), (subtitles, nameof(SubtitleManager.UpdateCameraSet)));
         animator.runtimeAnimatorController = ButtonMenuController();
 
         GameObject alwaysOn = Ui("VRButtonMenuAlwaysOn", world);
@@ -602,7 +616,7 @@ public class SceneBuilder
         float scale = Screen.dpi / 160f;
         canvasRect.sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
 
-        Image background = Img("MenuBackground", canvas);
+        Image background = Img("MenuBackground", canvas, Resources.Load<Sprite>("Backgrounds/Background"));
         Add<BackgroundChange>(background.gameObject);
 
         NavDrawer navDrawer = Get<NavDrawer>("NavDrawer");
@@ -630,7 +644,7 @@ public class SceneBuilder
         GameObject appBar = AppBar("ObjectAppBar", objectWindow);
         Btn("MenuButton", appBar, "Menu", (navDrawer, nameof(NavDrawer.ToggleDrawer)));
         Img("AppBarLogo", appBar);
-        Label("ObjectWindowTitle", appBar, string.Empty);
+        Add<IColorMaterial>(Label("ObjectWindowTitle", appBar, string.Empty).gameObject).Type = IColorMaterial.ComponentType.Text;
         Btn("SearchButton", appBar, "Search", (search, nameof(Search.OpenSearch)));
         GameObject searchBar = Ui("SearchBar", appBar, active: false);
         GameObject input = Ui("SearchInput", searchBar);
@@ -713,6 +727,7 @@ public class SceneBuilder
         Btn("RefreshButton", settingsWindow, "Refresh");
         Btn("ResetTutorialButton", settingsWindow, "Reset tutorial", (tutorial, nameof(TutorialManager.ClearPlayerPref)));
         Add<VersionNumber>(Label("VersionText", settingsWindow, string.Empty).gameObject);
+        Inspector.Set(Link<UTMTaggedLink>("ZenvoDexLink", settingsWindow, null, "Made by ZenvoDex"), "link", "https://www.zenvodex.example/vr-viewer");
         Tr("WifiOnlyToggleLabel", "WifiOnly");
         Tr("ThreeDSoundToggleLabel", "3DSound");
         Tr("SubtitlesToggleLabel", "Subtitles");
@@ -733,7 +748,7 @@ public class SceneBuilder
     GameObject Window(string name, GameObject canvas, MenuStates.State state, bool active = true)
     {
         GameObject window = Ui(name, canvas, active);
-        Img(name + "Background", window);
+        Add<IColorMaterial>(Img(name + "Background", window).gameObject).Type = IColorMaterial.ComponentType.Background;
         Add<MenuState>(window).State = state;
         return window;
     }
@@ -1322,6 +1337,9 @@ public class SceneBuilder
     {
         PersistentCall call = PersistentCall.Add(source, target, method, argument, intArgument);
         Inspector.FillDefaults(call);
+        // A scene's persistent calls are in the serialized event: they are called on objects that never woke up too
+        if (!buildingPrefab)
+            call.Awake();
     }
 
     static Texture2D MakeTexture(string name, int width, int height)

@@ -64,6 +64,12 @@ namespace ContentServer
         /// </summary>
         public bool Verbose { get; set; }
 
+        /// <summary>
+        /// Sends the media files (not the XML documents) at most this fast, a tenth of it every tenth of a second, as a slow
+        /// network does (0: at once).
+        /// </summary>
+        public int BytesPerSecond { get; set; }
+
         public string Address
         {
             get { return address.ToString(); }
@@ -340,7 +346,7 @@ namespace ContentServer
             if (!ContentTypes.TryGetValue(Path.GetExtension(file), out contentType))
                 contentType = "application/octet-stream";
 
-            await WriteResponse(stream, 200, "OK", contentType, body, sendBody, token);
+            await WriteResponse(stream, 200, "OK", contentType, body, sendBody, token, Path.GetExtension(file) == ".xml" ? 0 : BytesPerSecond);
             Log(method + " " + target, 200);
         }
 
@@ -413,7 +419,7 @@ namespace ContentServer
             return result;
         }
 
-        static async Task WriteResponse(NetworkStream stream, int status, string reason, string contentType, byte[] body, bool sendBody, CancellationToken token)
+        static async Task WriteResponse(NetworkStream stream, int status, string reason, string contentType, byte[] body, bool sendBody, CancellationToken token, int bytesPerSecond = 0)
         {
             var header = new StringBuilder();
             header.Append("HTTP/1.1 ").Append(status).Append(' ').Append(reason).Append("\r\n");
@@ -425,8 +431,14 @@ namespace ContentServer
 
             byte[] headerBytes = Encoding.ASCII.GetBytes(header.ToString());
             await stream.WriteAsync(headerBytes, 0, headerBytes.Length, token);
-            if (sendBody && body.Length > 0)
-                await stream.WriteAsync(body, 0, body.Length, token);
+            int chunk = bytesPerSecond > 0 ? Math.Max(1, bytesPerSecond / 10) : body.Length;
+            for (int sent = 0; sendBody && sent < body.Length; sent += chunk)
+            {
+                if (sent > 0)
+                    await Task.Delay(100, token);
+                await stream.WriteAsync(body, sent, Math.Min(chunk, body.Length - sent), token);
+                await stream.FlushAsync(token);
+            }
             await stream.FlushAsync(token);
         }
 

@@ -274,6 +274,11 @@ public class MediaPlayerCtrl : MonoBehaviour
         videoTexture = new Texture2D(videoWidth, videoHeight, TextureFormat.RGB24, false);
         videoTexture.name = Path.GetFileName(ResolvePath(fileName));
 
+        // A video shown in the UI: the RawImage beside the player shows it
+        UnityEngine.UI.RawImage image = GetComponent<UnityEngine.UI.RawImage>();
+        if (image != null)
+            image.texture = videoTexture;
+
         if (rendererTargetList == null)
             return;
 

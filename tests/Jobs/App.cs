@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -18,6 +21,7 @@ namespace Tests.Jobs
         public static readonly string Address = Environment.GetEnvironmentVariable("TEST_SERVER_ADDRESS") ?? "127.0.0.30";
         public const string OfflineAddress = "127.0.0.31";
         public const float Step = 1f / 20f;
+        public const float Speed = 5f;
 
         public readonly string Data;
         public readonly string Content;
@@ -25,6 +29,8 @@ namespace Tests.Jobs
         public ContentServer.Server Server;
         public PlayerOptions Options;
         PlayerConsole console;
+        readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        float startTime;
         readonly TextWriter console0 = Console.Out;
 
         public App()
@@ -39,6 +45,7 @@ namespace Tests.Jobs
         public App Start(bool online = true, Action<PlayerOptions> configure = null, Func<bool> until = null)
         {
             EngineHost.Reset();
+            ResetStatics();
             if (online && Server == null)
             {
                 Server = new ContentServer.Server(Address, Content);
@@ -61,6 +68,8 @@ namespace Tests.Jobs
             configure?.Invoke(Options);
             SceneBuilder.Build(Options);
             console = new PlayerConsole(Output);
+            startTime = Time.time;
+            clock.Restart();
             RunUntil(until ?? (() => Master.Instance != null && Manager<AppInitialization>.Instance == null), 60);
             return this;
         }
@@ -85,8 +94,11 @@ namespace Tests.Jobs
 
         void Frame()
         {
-            // Leaves the loopback server time to answer within the app's own time-outs
-            Thread.Sleep(2);
+            // Game time runs at most Speed times as fast as real time, which leaves the loopback server time to answer
+            // within the app's own time-outs
+            double ahead = (Time.time - startTime) / Speed - clock.Elapsed.TotalSeconds;
+            if (ahead > 0)
+                Thread.Sleep(TimeSpan.FromSeconds(ahead));
             EngineHost.Frame(Step);
             console.Step();
         }
@@ -121,6 +133,40 @@ namespace Tests.Jobs
         {
             string all = Output.ToString();
             return all.Length > 6000 ? all.Substring(all.Length - 6000) : all;
+        }
+
+        static Dictionary<FieldInfo, (object value, object[] items)> firstValues;
+
+        /// <summary>Each start of the app is a new process: the app's and the plugins' static fields, and the contents of their
+        /// static collections, get back what they held before the first start.</summary>
+        static void ResetStatics()
+        {
+            if (firstValues == null)
+                firstValues = typeof(Master).Assembly.GetTypes().Concat(typeof(MediaPlayerCtrl).Assembly.GetTypes())
+                    .Where(type => !type.ContainsGenericParameters)
+                    .SelectMany(type => type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    .Where(field => !field.IsLiteral)
+                    .ToDictionary(field => field, field => (field.GetValue(null), (field.GetValue(null) as System.Collections.IEnumerable)?.Cast<object>().ToArray()));
+
+            foreach (KeyValuePair<FieldInfo, (object value, object[] items)> first in firstValues)
+            {
+                if (!first.Key.IsInitOnly)
+                    first.Key.SetValue(null, first.Value.value);
+                if (first.Value.value is Array array)
+                    first.Value.items.CopyTo(array, 0);
+                else if (first.Value.value is System.Collections.IList list)
+                {
+                    list.Clear();
+                    foreach (object item in first.Value.items)
+                        list.Add(item);
+                }
+                else if (first.Value.value is System.Collections.IDictionary dictionary)
+                {
+                    dictionary.Clear();
+                    foreach (System.Collections.DictionaryEntry item in first.Value.items)
+                        dictionary.Add(item.Key, item.Value);
+                }
+            }
         }
 
         static void Copy(string from, string to)

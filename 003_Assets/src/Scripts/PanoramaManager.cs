@@ -145,7 +145,7 @@ public class PanoramaManager : Manager<PanoramaManager>
     {
         if (CurrentTile != null)
         {
-            Manager<AnalyticsManager>.Instance.VRImageEnd(ImageExitMode.BackUIButton);
+            Manager<AnalyticsManager>.Instance.VRImageEnd(Input.GetKeyDown(KeyCode.Escape) ? ImageExitMode.BackHardwareButton : ImageExitMode.BackUIButton);
         }
 
         cancelFlag = true;
@@ -333,7 +333,7 @@ public class PanoramaManager : Manager<PanoramaManager>
         }
     }
 
-    private void RevertMode()
+    public void RevertMode()
     {
         SoundEngine.Instance.StopClip();
         SoundEngine.Instance.ClearPrevious();
@@ -638,6 +638,7 @@ public class PanoramaManager : Manager<PanoramaManager>
         VideoMaterialMode = false;
         VideoManager vm = Manager<VideoManager>.Instance;
         vm.Unload();
+        vm.SetAutoProceed(vrVideoTile.AutoProceed);
 
         yield return null; // next frame
 

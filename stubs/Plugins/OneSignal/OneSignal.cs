@@ -54,6 +54,7 @@ public class OneSignal
             return;
         }
 
+        Debug.Log(string.Format("OneSignal: notification opened, calling {0}.{1}", builder.notificationOpenedDelegate.Method.DeclaringType.Name, builder.notificationOpenedDelegate.Method.Name));
         builder.notificationOpenedDelegate(result);
     }
 

@@ -457,6 +457,7 @@ namespace UnityEngine
         {
             List<GameObject> all = new List<GameObject>();
             CollectSubtree(go, all);
+            Triggers2D.Exit(all);
             foreach (GameObject g in all)
                 foreach (Component c in g.m_Components.ToArray())
                 {

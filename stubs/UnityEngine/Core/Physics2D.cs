@@ -97,6 +97,14 @@ namespace UnityEngine
                     EngineLoop.Invoke(c, message, s_Param, args);
         }
 
+        /// <summary>The colliders of objects being destroyed leave their touches while the objects still have their components.</summary>
+        internal static void Exit(List<GameObject> leaving)
+        {
+            foreach (KeyValuePair<Collider2D, Collider2D> pair in new List<KeyValuePair<Collider2D, Collider2D>>(s_Touching))
+                if ((leaving.Contains(pair.Key.m_GameObject) || leaving.Contains(pair.Value.m_GameObject)) && s_Touching.Remove(pair))
+                    Send(pair, "OnTriggerExit2D");
+        }
+
         internal static void Clear()
         {
             s_Touching.Clear();

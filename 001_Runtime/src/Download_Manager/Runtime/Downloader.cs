@@ -100,7 +100,7 @@ namespace PrivaNia.Downloads
 
         private void ClientOnDownloadFileCompleted(object sender, AsyncCompletedEventArgs asyncCompletedEventArgs)
         {
-            if (asyncCompletedEventArgs.Cancelled)
+            if (asyncCompletedEventArgs.Cancelled || cancelFlag)
             {
                 Log("Download cancelled.");
                 Finish(true);

@@ -86,6 +86,7 @@ public class CardboardScalingSettingsUI : MonoBehaviour
             if (PlayerPrefs.HasKey("VROneDistortion"))
             {
                 CardboardScaler.VROneDistortion = bool.Parse(PlayerPrefs.GetString("VROneDistortion"));
+                vrOneDistortionToggle.isOn = CardboardScaler.VROneDistortion;
             }
             else
             {

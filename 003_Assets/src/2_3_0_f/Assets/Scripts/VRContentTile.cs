@@ -153,7 +153,7 @@ public abstract class VRContentTile : Tile
 
         if (string.IsNullOrEmpty(associatedDownloader.ErrorMessage))
         {
-            SetUIAssets(PreloadingState.Available);
+            SetUIAssets(IsContentCached ? PreloadingState.Available : PreloadingState.NotAvailable);
         }
         else
         {

@@ -329,9 +329,11 @@ public class VideoManager : Manager<VideoManager>
     {
         Debug.Log(string.Format("Video Error:\n{0} ({1})", errorCode, errorCodeExtra));
 
+        Manager<PanoramaManager>.Instance.RevertMode();
         Manager<MainUI>.Instance.MenuMode();
         Manager<PanoramaManager>.Instance.ClearPanorama();
 
+        Activated = true; // loaded far enough for Unload to release the player and the listeners
         Stop();
         Unload();
 
