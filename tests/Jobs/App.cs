@@ -118,6 +118,15 @@ namespace Tests.Jobs
             return Do("show");
         }
 
+        /// <summary>Changes a file of the server's content (a path inside Content).</summary>
+        public void Edit(string file, string from, string to)
+        {
+            string path = Path.Combine(Content, file);
+            string text = File.ReadAllText(path);
+            Assert.Contains(from, text);
+            File.WriteAllText(path, text.Replace(from, to));
+        }
+
         /// <summary>What the app printed since the given mark (a length of Output).</summary>
         public string Since(int mark)
         {

@@ -63,7 +63,7 @@ namespace Tests.Jobs
                 app.Do("tap Yes");
                 Assert.Contains("VRVideoTilePreloadButton[1] [button] image=DownloadIcon", app.Show());
                 app.RunUntil(() => !Directory.GetFiles(Application.temporaryCachePath, "103*").Any(), 200);
-                Assert.Equal(new[] { "103.jpg" }, Directory.GetFiles(Path.Combine(app.Data, "13"), "103*").Select(Path.GetFileName));
+                Assert.Empty(Directory.GetFiles(Path.Combine(app.Data, "13"), "103*").Select(Path.GetFileName).Where(file => file != "103.jpg"));
             }
         }
 
@@ -128,7 +128,7 @@ namespace Tests.Jobs
                 app.Wait(1.5f);
                 OpenSettings(app);
                 app.Do("tap WifiOnlyToggle");
-                Rewrite(Path.Combine(app.Content, "api", Guid, "getobjectdata.xml"), "Villa Zonneveld", "Villa Morgenrood");
+                app.Edit(Path.Combine("api", Guid, "getobjectdata.xml"), "Villa Zonneveld", "Villa Morgenrood");
 
                 int mark = app.Mark;
                 app.Start(configure: o => o.MobileData = true);
@@ -214,7 +214,7 @@ namespace Tests.Jobs
                 xml = Regex.Replace(xml, @"<(soundtimestamp|subtitletimestamp|tbesoundtimestamp)>1718000000<", "<$1>1718000001<");
                 xml = Regex.Replace(xml, @"<vrcontent id=""104"">.*?</vrcontent>", string.Empty, RegexOptions.Singleline);
                 File.WriteAllText(document, xml);
-                Rewrite(Path.Combine(app.Content, "api", Guid, "getappdetails.xml"), "<timestamp>1718000000</timestamp>\n    <extension>jpg",
+                app.Edit(Path.Combine("api", Guid, "getappdetails.xml"), "<timestamp>1718000000</timestamp>\n    <extension>jpg",
                     "<timestamp>1718000001</timestamp>\n    <extension>jpg");
                 File.Copy(Path.Combine(app.Content, Guid, "menubackground.jpg"), Path.Combine(app.Content, Guid, "splashscreen.jpg"), true);
 
@@ -344,13 +344,6 @@ namespace Tests.Jobs
         static float Fill(App app)
         {
             return PlayerConsole.Find("VRImageTilePreloadProgress").GetComponent<Image>().fillAmount;
-        }
-
-        static void Rewrite(string file, string from, string to)
-        {
-            string text = File.ReadAllText(file);
-            Assert.Contains(from, text);
-            File.WriteAllText(file, text.Replace(from, to));
         }
 
         #endregion

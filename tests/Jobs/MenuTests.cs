@@ -29,20 +29,6 @@ namespace Tests.Jobs
             return app.Show();
         }
 
-        /// <summary>Another device: the DPI that Settings keeps for the process is read again.</summary>
-        static void NewDevice()
-        {
-            typeof(Settings).GetField("_DPI", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1f);
-        }
-
-        static void Edit(App app, string file, string from, string to)
-        {
-            string path = Path.Combine(app.Content, file);
-            string text = File.ReadAllText(path);
-            Assert.Contains(from, text);
-            File.WriteAllText(path, text.Replace(from, to));
-        }
-
         static string ActiveObjects()
         {
             return string.Join(", ", Master.Instance.TileManager.ObjectTileList.Where(t => t.gameObject.activeSelf).Select(t => t.ObjectID));
@@ -251,10 +237,10 @@ namespace Tests.Jobs
             using (App app = new App())
             {
                 string details = "api/" + Guid + "/getappdetails.xml";
-                Edit(app, details, "#2E2E2E", "#102030");
-                Edit(app, details, "#FFFFFF", "#F0E0D0");
-                Edit(app, details, "#0090B9", "#A01020");
-                Edit(app, details, "<backgroundid>999", "<backgroundid>3");
+                app.Edit(details, "#2E2E2E", "#102030");
+                app.Edit(details, "#FFFFFF", "#F0E0D0");
+                app.Edit(details, "#0090B9", "#A01020");
+                app.Edit(details, "<backgroundid>999", "<backgroundid>3");
                 Menu(app.Start());
                 app.Wait(1);
 
@@ -308,18 +294,10 @@ namespace Tests.Jobs
                 Assert.Matches("FPSLabel \"FPS: [0-9]+\"", screen);
                 Assert.Contains("CardboardSettings", screen);
 
-                try
-                {
-                    NewDevice();
-                    app.Start(configure: o => o.Tablet = true);
-                    screen = Open(app, "NavSettingsButton");
-                    Assert.Contains("VersionText", screen);
-                    Assert.DoesNotContain("CardboardSettings", screen);
-                }
-                finally
-                {
-                    NewDevice();
-                }
+                app.Start(configure: o => o.Tablet = true);
+                screen = Open(app, "NavSettingsButton");
+                Assert.Contains("VersionText", screen);
+                Assert.DoesNotContain("CardboardSettings", screen);
             }
         }
 
@@ -430,7 +408,7 @@ namespace Tests.Jobs
 
             using (App app = new App())
             {
-                Edit(app, "api/" + Guid + "/getobjectdata.xml", "<price>250000</price>", "<price>1234.5</price>");
+                app.Edit("api/" + Guid + "/getobjectdata.xml", "<price>250000</price>", "<price>1234.5</price>");
                 Assert.Contains("\"Villa Zonneveld / € 1.234,50\"", app.Start().Show());
             }
         }

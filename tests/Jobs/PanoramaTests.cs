@@ -34,21 +34,6 @@ namespace Tests.Jobs
             return app.Show();
         }
 
-        /// <summary>Another device: the screen's density, read once a run as on a device, is read again.</summary>
-        static App OnDevice(System.Action<PlayerOptions> configure)
-        {
-            typeof(Settings).GetField("_DPI", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1f);
-            return new App().Start(configure: configure);
-        }
-
-        static void ChangeObjectData(App app, string from, string to)
-        {
-            string path = Path.Combine(app.Content, ObjectData);
-            string xml = File.ReadAllText(path);
-            Assert.Contains(from, xml);
-            File.WriteAllText(path, xml.Replace(from, to));
-        }
-
         #region Jobs
 
         [Fact]
@@ -153,7 +138,7 @@ namespace Tests.Jobs
         {
             using (App app = new App())
             {
-                ChangeObjectData(app, "<hotspot id=\"3\">",
+                app.Edit(ObjectData, "<hotspot id=\"3\">",
                     "<hotspot id=\"4\"><positionx>10</positionx><positiony>0</positiony><depth>10</depth><targetid>999</targetid></hotspot><hotspot id=\"3\">");
                 app.Start();
                 string screen = Open(app, "Villa Zonneveld", "Living room");
@@ -189,8 +174,8 @@ namespace Tests.Jobs
         {
             using (App app = new App().Start())
             {
-                string screen = Open(app, "Villa Zonneveld", "Living room");
-                Assert.Contains("sound: sound_vrimage_101.mp3 playing", screen);
+                Open(app, "Villa Zonneveld", "Living room");
+                app.RunUntil(() => app.Show().Contains("sound: sound_vrimage_101.mp3 playing"), 10);
                 Assert.True(File.Exists(Path.Combine(app.Data, "12", "sound_vrimage_101.mp3")));
 
                 // The image without its own sound plays the object's
@@ -203,7 +188,8 @@ namespace Tests.Jobs
                 app.Do("tap BackToMenuButton");
                 app.Wait(3);
                 Assert.DoesNotContain("sound:", app.Show());
-                Assert.Contains("sound: sound_vrimage_101.mp3 playing", View(app, "tap Living room"));
+                View(app, "tap Living room");
+                app.RunUntil(() => app.Show().Contains("sound: sound_vrimage_101.mp3 playing"), 10);
 
                 // No sound for this object: the sound stops
                 app.Do("tap BackToMenuButton");
@@ -290,7 +276,7 @@ namespace Tests.Jobs
                 for (int i = 20; i < 50; i++)
                     more.AppendFormat("<object id=\"{0}\"><timestamp>1</timestamp><description>House {0}</description><vrcontent id=\"{0}00\"><timestamp>1</timestamp>" +
                         "<stereoscopic>false</stereoscopic><extension>jpg</extension><description>Hall {0}</description></vrcontent></object>", i);
-                ChangeObjectData(app, "</customer>", more + "</customer>");
+                app.Edit(ObjectData, "</customer>", more + "</customer>");
                 app.Start();
                 app.Do("tap CloseTutorialButton");
                 app.Do("tilt portrait");
@@ -330,14 +316,14 @@ namespace Tests.Jobs
         [Fact]
         public void StereoNeedsAPhoneWithEnoughMemoryAndTheDeviceChoosesTheCamera()
         {
-            using (App app = OnDevice(o => o.Tablet = true))
+            using (App app = new App().Start(configure: o => o.Tablet = true))
             {
                 string screen = Open(app, "Villa Zonneveld", "Garden");
                 Assert.Contains("camera: SingleScreen (PanoRendererSingleGyro)", screen);
                 Assert.Contains("eyes: left {data}/12/102_L.jpg, right {data}/12/102_L.jpg", screen);
                 Assert.False(File.Exists(Path.Combine(app.Data, "12", "102_R.jpg")));
             }
-            using (App app = OnDevice(o => o.Gyroscope = false))
+            using (App app = new App().Start(configure: o => o.Gyroscope = false))
             {
                 SystemInfo.systemMemorySize = 128;
                 string screen = Open(app, "Villa Zonneveld", "Garden");

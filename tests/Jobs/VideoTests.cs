@@ -15,15 +15,6 @@ namespace Tests.Jobs
 
         App current;
 
-        // The settings, the mute and the plugins' events are static in the app: each test starts and leaves them as a
-        // first start has them
-        public VideoTests()
-        {
-            Settings.UseSubtitles = true;
-            Settings.UseThreeDSound = true;
-            VideoManager.SetMute(false);
-        }
-
         App NewApp()
         {
             return current = new App();
@@ -34,9 +25,6 @@ namespace Tests.Jobs
             if (Manager<VideoManager>.Instance != null)
                 Manager<VideoManager>.Instance.Unload();
             current?.Dispose();
-            Settings.UseSubtitles = true;
-            Settings.UseThreeDSound = true;
-            VideoManager.SetMute(false);
         }
 
         static string Media(App app, string file)
