@@ -21,7 +21,7 @@ namespace Tests.Jobs
         public static readonly string Address = Environment.GetEnvironmentVariable("TEST_SERVER_ADDRESS") ?? "127.0.0.30";
         public const string OfflineAddress = "127.0.0.31";
         public const float Step = 1f / 20f;
-        public const float Speed = 5f;
+        public const float Speed = 2f;
 
         public readonly string Data;
         public readonly string Content;

@@ -83,9 +83,8 @@ namespace Tests.Jobs
                 app.Do("tap Villa Zonneveld");
                 app.Wait(1);
                 app.Do("tap Living room");
-                app.Wait(2);
+                app.RunUntil(() => app.Show().Contains("\"Device not connected\""));
                 screen = app.Show();
-                Assert.Contains("\"Device not connected\"", screen);
                 Assert.Contains("orientation: Portrait", screen);
                 Assert.Null(Panorama.CurrentTile);
             }

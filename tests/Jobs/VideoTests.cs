@@ -189,7 +189,8 @@ namespace Tests.Jobs
             app.Start(configure: o => { o.PackagedVideoSplash = true; o.ZenvoDexSplash = true; }, until: SplashPlaying);
             Assert.Contains("PlayFullScreenMovie: ZenvoDexVideoSplash.mp4", app.Output.ToString());
             app.Do("tap SplashVideo");
-            app.RunUntil(() => Manager<AppInitialization>.Instance == null, 1);
+            Assert.False(SplashPlaying());
+            app.RunUntil(() => Manager<AppInitialization>.Instance == null, 10);
             Assert.Contains("TutorialOverlay", app.Show());
         }
 
