@@ -293,7 +293,7 @@ public class PlayerConsole
         GameObject target = Find(name);
         bool browser = Manager<ObjectBrowser>.Instance != null && Manager<ObjectBrowser>.Instance.IsBrowserActive;
         CameraHolder holder = browser ? CameraContainer.Instance.GetCamholderByName(CameraContainer.ObjectBrowserCameraSet) : CameraContainer.Instance.CurrentCameraSet;
-        Camera camera = holder.Setup == CameraHolder.CameraSetup.Duo ? holder.LeftCamera : holder.CenterCamera;
+        Camera camera = HeadCamera(holder);
 
         Vector3 direction = target.transform.position - camera.transform.position;
         if (direction.magnitude < 1E-4f)
@@ -488,7 +488,7 @@ public class PlayerConsole
         if (CameraContainer.Instance != null)
         {
             CameraHolder holder = CameraContainer.Instance.CurrentCameraSet;
-            Camera camera = holder == null ? null : holder.Setup == CameraHolder.CameraSetup.Duo ? holder.LeftCamera : holder.CenterCamera;
+            Camera camera = HeadCamera(holder);
             s.AppendLine(string.Format("camera: {0} ({1}){2}", CameraSwitcher.CurrentCameraMode, holder == null ? "none" : holder.SetupName,
                 camera == null ? string.Empty : ", looking " + Angles(camera.transform.rotation)));
         }
@@ -561,9 +561,7 @@ public class PlayerConsole
             s.Append(' ', depth * 2).Append(name).AppendLine(Describe(go));
 
             // A window slid off the screen, a closed drawer: nothing of it is seen
-            MenuState state = go.GetComponent<MenuState>();
-            if (state != null && Manager<MainUI>.Instance != null && go.GetComponent<RectTransform>().anchoredPosition.x >= Manager<MainUI>.Instance.CanvasSize.x - 1f
-                && Manager<MenuStates>.Instance.CurrentState != state)
+            if (IsOffScreen(go))
                 return;
             if (go.name == "NavDrawerPanel" && Manager<NavDrawer>.Instance != null && !Manager<NavDrawer>.Instance.isOpen)
                 return;
@@ -573,6 +571,13 @@ public class PlayerConsole
         foreach (Transform child in go.transform.Cast<Transform>().ToArray())
             if (child.gameObject.activeInHierarchy)
                 ShowTree(child.gameObject, depth, s, counts, seen, cover);
+    }
+
+    static bool IsOffScreen(GameObject go)
+    {
+        MenuState state = go.GetComponent<MenuState>();
+        return state != null && Manager<MainUI>.Instance != null && go.GetComponent<RectTransform>().anchoredPosition.x >= Manager<MainUI>.Instance.CanvasSize.x - 1f
+            && Manager<MenuStates>.Instance.CurrentState != state;
     }
 
     static bool IsLowerCover(GameObject go, GameObject top)
@@ -645,9 +650,7 @@ public class PlayerConsole
         if (group != null && group.alpha < 1f)
             parts.Add("alpha=" + group.alpha.ToString("0.##", CultureInfo.InvariantCulture));
 
-        MenuState state = go.GetComponent<MenuState>();
-        if (state != null && Manager<MainUI>.Instance != null && go.GetComponent<RectTransform>().anchoredPosition.x >= Manager<MainUI>.Instance.CanvasSize.x - 1f
-            && Manager<MenuStates>.Instance.CurrentState != state)
+        if (IsOffScreen(go))
             parts.Add("(off screen)");
 
         HoverableObject hoverable = go.GetComponent<HoverableObject>();
@@ -655,7 +658,7 @@ public class PlayerConsole
         {
             parts.Add("[gaze target" + (Inspector.Get<bool>(hoverable, "hovering") ? ", looked at" : "") + "]");
             CameraHolder holder = CameraContainer.Instance != null ? CameraContainer.Instance.CurrentCameraSet : null;
-            Camera camera = holder == null ? null : holder.Setup == CameraHolder.CameraSetup.Duo ? holder.LeftCamera : holder.CenterCamera;
+            Camera camera = HeadCamera(holder);
             if (camera != null)
             {
                 Vector3 direction = go.transform.position - camera.transform.position;
@@ -665,6 +668,12 @@ public class PlayerConsole
         }
 
         return parts.Count == 0 ? string.Empty : " " + string.Join(" ", parts);
+    }
+
+    /// <summary>The camera the gaze is checked from: the left eye's in Cardboard, else the single one.</summary>
+    static Camera HeadCamera(CameraHolder holder)
+    {
+        return holder == null ? null : holder.Setup == CameraHolder.CameraSetup.Duo ? holder.LeftCamera : holder.CenterCamera;
     }
 
     static string Eye(MeshRenderer eye)

@@ -13,7 +13,6 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
-    const string DefaultAddress = "127.0.0.7";
     const string DefaultGuid = "0d5c1f7e-3a9b-4c2e-9f00-5a1b2c3d4e5f";
     const string Usage =
         "Usage: Player [--data DIR] [--server ADDRESS] [--no-server] [--guid GUID] [--boot-first] [--tablet] [--no-gyro]\n" +
@@ -24,8 +23,8 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        string contentFolder = Path.Combine(AppContext.BaseDirectory, "content");
-        string address = DefaultAddress;
+        string contentFolder = ContentServer.Program.DefaultContentFolder;
+        string address = ContentServer.Program.DefaultAddress;
         bool startServer = true;
         int bytesPerSecond = 0;
         PlayerOptions options = new PlayerOptions

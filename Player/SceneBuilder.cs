@@ -58,12 +58,11 @@ public class SceneBuilder
     /// Sets the platform from the options and builds the scene. The scene wakes up (Awake, OnEnable) at the end;
     /// Start and the rest follow in the frames the host runs.
     /// </summary>
-    public static SceneBuilder Build(PlayerOptions options)
+    public static void Build(PlayerOptions options)
     {
         SceneBuilder builder = new SceneBuilder(options);
         builder.SetPlatform();
         builder.BuildScene();
-        return builder;
     }
 
     #region Platform
@@ -850,8 +849,7 @@ public class SceneBuilder
     void BuildObjectBrowser()
     {
         GameObject rig = Go("ObjectBrowserRig", Root);
-        Ui("ObjectBrowserCanvas", rig);
-        Add<Canvas>(this["ObjectBrowserCanvas"]);
+        Add<Canvas>(Ui("ObjectBrowserCanvas", rig));
         GameObject sky = Go("ObjectBrowserSkySphere", rig);
         Add<MeshFilter>(sky);
         Add<MeshRenderer>(sky).material = new Material(Shader.Find("Unlit/Texture")) { name = "ObjectBrowserSky" };
@@ -1257,7 +1255,7 @@ public class SceneBuilder
     Component Add(GameObject go, Type type)
     {
         Component component = go.GetComponent(type);
-        if (component == null || type == typeof(PersistentCall))
+        if (component == null)
             component = (Component)AddComponentMethod.MakeGenericMethod(type).Invoke(go, null);
         if (!(component is Transform))
             Inspector.FillDefaults(component);
@@ -1336,7 +1334,6 @@ public class SceneBuilder
     void Bind(GameObject source, Component target, string method, UnityEngine.Object argument = null, int? intArgument = null)
     {
         PersistentCall call = PersistentCall.Add(source, target, method, argument, intArgument);
-        Inspector.FillDefaults(call);
         // A scene's persistent calls are in the serialized event: they are called on objects that never woke up too
         if (!buildingPrefab)
             call.Awake();

@@ -96,11 +96,6 @@ namespace ContentServer
             get { return "http://" + Address + ApiPath + "?request="; }
         }
 
-        public bool IsRunning
-        {
-            get { return listener != null; }
-        }
-
         #endregion
 
         #region Constructors

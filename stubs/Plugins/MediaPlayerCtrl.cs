@@ -34,7 +34,6 @@ public class MediaPlayerCtrl : MonoBehaviour
     }
 
     public delegate void VideoEnd();
-    public delegate void VideoReady();
     public delegate void VideoError(MEDIAPLAYER_ERROR errorCode, MEDIAPLAYER_ERROR errorCodeExtra);
     public delegate void VideoFirstFrameReady();
 
@@ -61,7 +60,6 @@ public class MediaPlayerCtrl : MonoBehaviour
 
     #region Events
 
-    public VideoReady OnReady;
     public VideoEnd OnEnd;
     public VideoError OnVideoError;
     public VideoFirstFrameReady OnVideoFirstFrameReady;
@@ -106,9 +104,6 @@ public class MediaPlayerCtrl : MonoBehaviour
             pendingFirstFrame = false;
             currentState = MEDIAPLAYER_STATE.READY;
             ApplyTexture();
-
-            if (OnReady != null)
-                OnReady();
 
             if (m_bAutoPlay)
                 Play();

@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_FullPath;
-        internal int m_Name;
 
         public int fullPathHash
         {
@@ -81,7 +80,6 @@ namespace UnityEngine
         {
             State state = new State { name = name, behaviours = behaviours ?? new StateMachineBehaviour[0] };
             state.info.m_FullPath = Animator.StringToHash("Base Layer." + name);
-            state.info.m_Name = Animator.StringToHash(name);
             m_States.Add(state);
         }
 

@@ -64,11 +64,7 @@ namespace UnityEngine
 
         public int characterCountVisible
         {
-            get
-            {
-                string text = m_Text != null ? m_Text() : null;
-                return text != null ? text.Length : 0;
-            }
+            get { return m_Text().Length; }
         }
     }
 

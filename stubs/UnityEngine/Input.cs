@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input, fed by the host; keys, touches and axes last for one frame.
+// Stand-in for the Unity engine: Input, fed by the host; keys and touches last for one frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -39,7 +39,6 @@ namespace UnityEngine
     public class Input
     {
         static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static Touch[] s_Touches = new Touch[0];
         static bool s_MouseDown;
         static Vector3 s_MousePosition;
@@ -61,8 +60,7 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName)
         {
-            float value;
-            return s_Axes.TryGetValue(axisName, out value) ? value : 0f;
+            return 0f;
         }
 
         /// <summary>Settable by the host; lasts until changed.</summary>
@@ -99,12 +97,6 @@ namespace UnityEngine
             s_Touches = touches != null ? (Touch[])touches.Clone() : new Touch[0];
         }
 
-        /// <summary>The axis value seen during the next frame.</summary>
-        public static void SetAxis(string axisName, float value)
-        {
-            s_Axes[axisName] = value;
-        }
-
         /// <summary>The left mouse button and the pointer position; they last until changed.</summary>
         public static void SetMouse(bool down, Vector3 position)
         {
@@ -116,7 +108,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             s_KeysDown.Clear();
-            s_Axes.Clear();
             s_Touches = new Touch[0];
         }
 

@@ -98,14 +98,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        bool m_Enabled = true;
         Material m_Material;
-
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set { m_Enabled = value; }
-        }
 
         public Material material
         {

@@ -68,7 +68,7 @@ namespace UnityEngine
 
         public byte[] EncodeToJPG()
         {
-            return m_Encoded != null ? (byte[])m_Encoded.Clone() : new byte[0];
+            return EncodeToPNG();
         }
     }
 

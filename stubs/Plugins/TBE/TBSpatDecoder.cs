@@ -49,7 +49,6 @@ namespace TBE
         #region Fields
 
         private TBPlayState state = TBPlayState.TB_STATE_INVALID;
-        private string assetPath = string.Empty;
         private int externalClockInMs;
 
         #endregion
@@ -59,14 +58,6 @@ namespace TBE
         public TBPlayState playState
         {
             get { return state; }
-        }
-
-        /// <summary>
-        /// The path of the loaded asset, empty when nothing is loaded.
-        /// </summary>
-        public string loadedAssetPath
-        {
-            get { return assetPath; }
         }
 
         /// <summary>
@@ -84,7 +75,6 @@ namespace TBE
         public TBError loadAssetFromPath(string path)
         {
             state = TBPlayState.TB_STATE_INVALID;
-            assetPath = string.Empty;
             externalClockInMs = 0;
 
             if (string.IsNullOrEmpty(path))
@@ -93,7 +83,6 @@ namespace TBE
             if (!File.Exists(path))
                 return TBError.TB_FILE_NOT_FOUND;
 
-            assetPath = path;
             state = TBPlayState.TB_STATE_STOPPED;
             return TBError.TB_NO_ERROR;
         }

@@ -26,8 +26,7 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            m_Keys = keys != null ? (Keyframe[])keys.Clone() : new Keyframe[0];
-            Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
+            this.keys = keys;
         }
 
         public AnimationCurve()

@@ -62,11 +62,5 @@ namespace UnityEngine
         {
             EngineLoop.Reset();
         }
-
-        /// <summary>The context installed on the loop thread; work posted to it runs at the start of the next frame.</summary>
-        public static SynchronizationContext Context
-        {
-            get { return EngineLoop.s_Context; }
-        }
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
         {
             if (!ReferenceEquals(SynchronizationContext.Current, s_Context))
                 SynchronizationContext.SetSynchronizationContext(s_Context);
-            s_Context.m_LoopThread = Thread.CurrentThread;
         }
 
         internal static void RegisterGameObject(GameObject go)
@@ -80,7 +79,7 @@ namespace UnityEngine
             rt.m_LocalPosition = old.m_LocalPosition;
             rt.m_LocalRotation = old.m_LocalRotation;
             rt.m_LocalScale = old.m_LocalScale;
-            List<Transform> siblings = old.m_Parent != null ? old.m_Parent.m_Children : s_Roots;
+            List<Transform> siblings = Siblings(old);
             siblings[siblings.IndexOf(old)] = rt;
             go.m_Components[0] = rt;
             s_Components.Add(rt);
@@ -89,17 +88,21 @@ namespace UnityEngine
             return rt;
         }
 
+        static List<Transform> Siblings(Transform t)
+        {
+            return t.m_Parent != null ? t.m_Parent.m_Children : s_Roots;
+        }
+
         internal static void Reparent(Transform t, Transform parent)
         {
-            List<Transform> from = t.m_Parent != null ? t.m_Parent.m_Children : s_Roots;
-            from.Remove(t);
+            Siblings(t).Remove(t);
             t.m_Parent = parent;
-            (parent != null ? parent.m_Children : s_Roots).Add(t);
+            Siblings(t).Add(t);
         }
 
         internal static void SetAsLastSibling(Transform t)
         {
-            List<Transform> list = t.m_Parent != null ? t.m_Parent.m_Children : s_Roots;
+            List<Transform> list = Siblings(t);
             if (list.Remove(t))
                 list.Add(t);
         }
@@ -261,8 +264,6 @@ namespace UnityEngine
         {
             for (int i = s_Coroutines.Count - 1; i >= 0; i--)
             {
-                if (i >= s_Coroutines.Count)
-                    continue;
                 Coroutine co = s_Coroutines[i];
                 if (ReferenceEquals(co.m_Owner, owner))
                     Stop(co);
@@ -360,9 +361,6 @@ namespace UnityEngine
             PropertyInfo p = o.GetType().GetProperty("isDone", BindingFlags.Instance | BindingFlags.Public);
             if (p != null && p.PropertyType == typeof(bool) && p.CanRead)
                 return () => (bool)p.GetValue(o);
-            FieldInfo f = o.GetType().GetField("isDone", BindingFlags.Instance | BindingFlags.Public);
-            if (f != null && f.FieldType == typeof(bool))
-                return () => (bool)f.GetValue(o);
             return null;
         }
 
@@ -476,9 +474,7 @@ namespace UnityEngine
                         c.m_Awoken = false;
                         SendMessage(c, "OnDestroy");
                     }
-            Transform t = go.transform;
-            List<Transform> siblings = t.m_Parent != null ? t.m_Parent.m_Children : s_Roots;
-            siblings.Remove(t);
+            Siblings(go.transform).Remove(go.transform);
             foreach (GameObject g in all)
             {
                 foreach (Component c in g.m_Components)
@@ -614,48 +610,11 @@ namespace UnityEngine
     internal sealed class EngineSynchronizationContext : SynchronizationContext
     {
         readonly Queue<KeyValuePair<SendOrPostCallback, object>> m_Queue = new Queue<KeyValuePair<SendOrPostCallback, object>>();
-        internal Thread m_LoopThread;
 
         public override void Post(SendOrPostCallback d, object state)
         {
             lock (m_Queue)
                 m_Queue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
-        }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == m_LoopThread)
-            {
-                d(state);
-                return;
-            }
-            using (ManualResetEventSlim done = new ManualResetEventSlim(false))
-            {
-                Exception error = null;
-                Post(s =>
-                {
-                    try
-                    {
-                        d(s);
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                }, state);
-                done.Wait();
-                if (error != null)
-                    throw error;
-            }
-        }
-
-        public override SynchronizationContext CreateCopy()
-        {
-            return this;
         }
 
         internal void Pump()

@@ -88,12 +88,6 @@ namespace UnityEngine
         Vector3 m_Center;
         Vector3 m_Extents;
 
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            m_Center = center;
-            m_Extents = size * 0.5f;
-        }
-
         public Vector3 center { get { return m_Center; } }
         public Vector3 extents { get { return m_Extents; } }
         public Vector3 max { get { return m_Center + m_Extents; } }

@@ -26,14 +26,13 @@ namespace UnityEngine
     public sealed class SphereCollider : Collider
     {
         public float radius { get; set; } = 0.5f;
-        public Vector3 center { get; set; }
 
         internal override float Intersect(Ray ray, out Vector3 point)
         {
             point = Vector3.zero;
             Vector3 s = transform.lossyScale;
             float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            Vector3 c = transform.TransformPointInternal(center);
+            Vector3 c = transform.position;
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, ray.direction);
             float cc = Vector3.Dot(oc, oc) - r * r;
@@ -53,7 +52,6 @@ namespace UnityEngine
     public sealed class BoxCollider : Collider
     {
         public Vector3 size { get; set; } = Vector3.one;
-        public Vector3 center { get; set; }
 
         internal override float Intersect(Ray ray, out Vector3 point)
         {
@@ -62,8 +60,8 @@ namespace UnityEngine
             Vector3 o = t.InverseTransformPointInternal(ray.origin);
             Vector3 d = t.InverseTransformPointInternal(ray.origin + ray.direction) - o;
             Vector3 half = size * 0.5f;
-            Vector3 min = center - new Vector3(Math.Abs(half.x), Math.Abs(half.y), Math.Abs(half.z));
-            Vector3 max = center + new Vector3(Math.Abs(half.x), Math.Abs(half.y), Math.Abs(half.z));
+            Vector3 max = new Vector3(Math.Abs(half.x), Math.Abs(half.y), Math.Abs(half.z));
+            Vector3 min = Vector3.zero - max;
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
             if (!Slab(o.x, d.x, min.x, max.x, ref tMin, ref tMax) ||
                 !Slab(o.y, d.y, min.y, max.y, ref tMin, ref tMax) ||
@@ -95,11 +93,9 @@ namespace UnityEngine
     public struct RaycastHit
     {
         internal Vector3 m_Point;
-        internal float m_Distance;
         internal Collider m_Collider;
 
         public Vector3 point { get { return m_Point; } }
-        public float distance { get { return m_Distance; } }
         public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
     }
@@ -129,7 +125,6 @@ namespace UnityEngine
                     continue;
                 best = d;
                 hitInfo.m_Point = p;
-                hitInfo.m_Distance = d;
                 hitInfo.m_Collider = col;
             }
             return hitInfo.m_Collider != null;

@@ -17,13 +17,12 @@ namespace UnityEngine
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = new Vector2(1f, 1f);
-        public Vector2 offset { get; set; }
 
         internal override bool GetWorldBox(out Vector2 min, out Vector2 max)
         {
             Vector3 s = transform.lossyScale;
             Vector3 p = transform.position;
-            Vector2 c = new Vector2(p.x + offset.x * s.x, p.y + offset.y * s.y);
+            Vector2 c = new Vector2(p.x, p.y);
             Vector2 half = new Vector2(Math.Abs(size.x * s.x) * 0.5f, Math.Abs(size.y * s.y) * 0.5f);
             min = c - half;
             max = c + half;

@@ -143,15 +143,9 @@ namespace UnityEngine
             float m20 = 2f * (q.x * q.z - q.w * q.y);
             double ex, ey, ez;
             float sx = -m12;
-            if (sx >= 0.99999f)
+            if (Math.Abs(sx) >= 0.99999f)
             {
-                ex = Math.PI / 2;
-                ey = Math.Atan2(-m20, m00);
-                ez = 0;
-            }
-            else if (sx <= -0.99999f)
-            {
-                ex = -Math.PI / 2;
+                ex = Math.Sign(sx) * Math.PI / 2;
                 ey = Math.Atan2(-m20, m00);
                 ez = 0;
             }

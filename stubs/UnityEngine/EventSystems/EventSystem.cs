@@ -9,7 +9,6 @@ namespace UnityEngine.EventSystems
 
         int m_DragThreshold = 10;
 
-        GameObject m_CurrentSelected;
 
         public static EventSystem current
         {
@@ -37,7 +36,6 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected)
         {
-            m_CurrentSelected = selected;
         }
 
         protected virtual void OnEnable()
@@ -54,11 +52,8 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            m_EventSystem = eventSystem;
         }
     }
 }

@@ -124,7 +124,6 @@ namespace UnityEngine.UI
                 if (value == m_Value || m_Options.Count == 0)
                     return;
                 m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
-                RefreshShownValue();
                 m_OnValueChanged.Invoke(m_Value);
             }
         }
@@ -138,14 +137,12 @@ namespace UnityEngine.UI
         public void AddOptions(List<OptionData> options)
         {
             m_Options.AddRange(options);
-            RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             m_Options.Clear();
             m_Value = 0;
-            RefreshShownValue();
         }
 
         public void RefreshShownValue()
