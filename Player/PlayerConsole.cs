@@ -300,19 +300,21 @@ public class PlayerConsole
             throw new ArgumentException(target.name + " is where the camera is");
         Quaternion rotation = Quaternion.LookRotation(direction);
 
-        SimpleCamera simple = camera.GetComponent<SimpleCamera>();
-        if (simple != null)
+        // The head turns every camera set alike, as the gyroscope does; a single screen camera when it is looked through
+        foreach (CameraHolder set in CameraContainer.Instance.CamHolderList)
         {
-            if (simple.RotationAdditive != null)
-                simple.RotationAdditive.rotation = Quaternion.identity;
-            Vector3 euler = rotation.eulerAngles;
-            float pitch = euler.x > 180f ? euler.x - 360f : euler.x;
-            simple.OrbitCam.OverrideRotation(new Vector2(euler.y, pitch));
-            camera.transform.rotation = rotation;
-        }
-        else
-        {
-            holder.CameraParent.transform.rotation = rotation;
+            SimpleCamera simple = HeadCamera(set).GetComponent<SimpleCamera>();
+            if (simple == null)
+                set.CameraParent.transform.rotation = rotation;
+            else if (set == holder)
+            {
+                if (simple.RotationAdditive != null)
+                    simple.RotationAdditive.rotation = Quaternion.identity;
+                Vector3 euler = rotation.eulerAngles;
+                float pitch = euler.x > 180f ? euler.x - 360f : euler.x;
+                simple.OrbitCam.OverrideRotation(new Vector2(euler.y, pitch));
+                camera.transform.rotation = rotation;
+            }
         }
 
         output.WriteLine("looking at " + target.name + " " + Angles(rotation));

@@ -151,6 +151,11 @@ namespace UnityEngine
             }
         }
 
+        internal void ResetToDefault()
+        {
+            runtimeAnimatorController = m_Controller;
+        }
+
         /// <summary>CRC-32 of the UTF-8 name, as Unity hashes parameter and state names.</summary>
         public static int StringToHash(string name)
         {

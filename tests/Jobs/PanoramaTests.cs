@@ -263,6 +263,13 @@ namespace Tests.Jobs
                 app.Do("tap VRMenuBackButton");
                 app.Wait(1);
                 Assert.Contains("orientation: Portrait", app.Show());
+
+                // The menu was disabled with the content: the next content opens with it inactive, and a magnet opens it
+                Assert.DoesNotContain("VRButtonMenuButtons", View(app, "tap Living room"));
+                Assert.True(inState("Inactive"));
+                app.Do("magnet");
+                app.Wait(0.1f);
+                Assert.True(inState("FadeIn"));
             }
         }
 
@@ -276,6 +283,9 @@ namespace Tests.Jobs
                     more.AppendFormat("<object id=\"{0}\"><timestamp>1</timestamp><description>House {0}</description><vrcontent id=\"{0}00\"><timestamp>1</timestamp>" +
                         "<stereoscopic>false</stereoscopic><extension>jpg</extension><description>Hall {0}</description></vrcontent></object>", i);
                 app.Edit(ObjectData, "</customer>", more + "</customer>");
+                string house29 = Path.Combine(app.Content, "0d5c1f7e-3a9b-4c2e-9f00-5a1b2c3d4e5f", "29");
+                Directory.CreateDirectory(house29);
+                File.Copy(Path.Combine(house29, "..", "12", "101_L.jpg"), Path.Combine(house29, "2900_L.jpg"));
                 app.Start();
                 app.Do("tap CloseTutorialButton");
                 app.Do("tilt portrait");
@@ -284,15 +294,22 @@ namespace Tests.Jobs
                 ObjectBrowser browser = Manager<ObjectBrowser>.Instance;
                 Assert.True(browser.IsBrowserActive);
 
-                // 32 tiles: rows of ten and the rest
+                // 32 tiles: rows of ten and the rest; the next row stands above the middle one, the previous row below
                 Assert.Equal(new[] { 10, 10, 10, 2 }, Enumerable.Range(0, 4).Select(id => browser.GetRowByID(id).RowTileList.Count));
+                Assert.True(browser.GetRowByID(1).RowGO.transform.position.y > 100f);
+                Assert.True(browser.GetRowByID(3).RowGO.transform.position.y < -100f);
                 string screen = app.Show();
                 Assert.Matches("BrowserTileDescription\\[\\d+\\] \"Villa Zonneveld / € 250.000,-\"", screen);
                 Assert.Contains("NextRowText \"Current Row: 1\"", screen);
                 app.RunUntil(() => app.Show().Contains("texture={data}/12/12_object.jpg"), 5);
 
+                // The head turns every camera: no eye's gaze opens a tile on the way
                 app.Wait(2.5f);
                 Assert.Contains("NextRowText \"Current Row: 2\"", app.Show());
+                app.Do("look PreviousRowButton");
+                app.Wait(2.5f);
+                Assert.Contains("NextRowText \"Current Row: 1\"", app.Show());
+                Assert.Null(Panorama.CurrentTile);
 
                 app.Do("tilt landscape");
                 app.Wait(0.2f);
@@ -302,9 +319,9 @@ namespace Tests.Jobs
                 app.Do("tilt portrait");
                 app.Wait(0.1f);
                 Assert.True(browser.IsBrowserActive);
-                Assert.Contains("looking at BrowserTile", app.Do("look Villa Zonneveld"));
+                Assert.Contains("looking at BrowserTile", app.Do("look House 29"));
                 app.RunUntil(() => Panorama.CurrentTile != null && !Panorama.IsLoadingContent, 10);
-                Assert.Contains("content 101", app.Show());
+                Assert.Contains("content 2900", app.Show());
             }
         }
 

@@ -179,6 +179,8 @@ namespace UnityEngine
             {
                 c.m_Live = false;
                 SendMessage(c, "OnDisable");
+                // keepAnimatorStateOnDisable is off: a disabled Animator goes back to its default state and values
+                (c as Animator)?.ResetToDefault();
             }
         }
 

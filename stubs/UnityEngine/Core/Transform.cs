@@ -218,7 +218,22 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get; set; }
+        /// <summary>The pivot's place from the anchor point in the parent's rectangle: setting it moves the object.</summary>
+        public Vector2 anchoredPosition
+        {
+            get { return (Vector2)m_LocalPosition - AnchorPoint; }
+            set { m_LocalPosition = new Vector3(value.x + AnchorPoint.x, value.y + AnchorPoint.y, m_LocalPosition.z); }
+        }
+
+        Vector2 AnchorPoint
+        {
+            get
+            {
+                RectTransform p = m_Parent as RectTransform;
+                Vector2 anchor = new Vector2(Mathf.Lerp(anchorMin.x, anchorMax.x, pivot.x), Mathf.Lerp(anchorMin.y, anchorMax.y, pivot.y));
+                return p == null ? Vector2.zero : new Vector2((anchor.x - p.pivot.x) * p.sizeDelta.x, (anchor.y - p.pivot.y) * p.sizeDelta.y);
+            }
+        }
         public Vector2 sizeDelta { get; set; }
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
