@@ -222,7 +222,11 @@ namespace UnityEngine
         public Vector2 anchoredPosition
         {
             get { return (Vector2)m_LocalPosition - AnchorPoint; }
-            set { m_LocalPosition = new Vector3(value.x + AnchorPoint.x, value.y + AnchorPoint.y, m_LocalPosition.z); }
+            set
+            {
+                Vector2 local = value + AnchorPoint;
+                m_LocalPosition = new Vector3(local.x, local.y, m_LocalPosition.z);
+            }
         }
 
         Vector2 AnchorPoint
@@ -234,6 +238,7 @@ namespace UnityEngine
                 return p == null ? Vector2.zero : new Vector2((anchor.x - p.pivot.x) * p.sizeDelta.x, (anchor.y - p.pivot.y) * p.sizeDelta.y);
             }
         }
+
         public Vector2 sizeDelta { get; set; }
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
