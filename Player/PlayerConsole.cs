@@ -545,16 +545,17 @@ public class PlayerConsole
 
     static void ShowTree(GameObject go, int depth, StringBuilder s, Dictionary<string, int> counts, Dictionary<string, int> seen, (GameObject canvas, string what) cover)
     {
+        seen.TryGetValue(go.name, out int n);
+        seen[go.name] = ++n;
+
         // Under a full screen layer only that layer and the dialog windows are seen
         if (cover.canvas != null && go != cover.canvas && go.GetComponent<Canvas>() != null && go.transform.parent != null && go.transform.parent.parent == null && !go.CompareTag("WindowCanvas")
             && Array.FindIndex(Covers, c => c.name == go.name) < 0 || (cover.canvas != null && go != cover.canvas && IsLowerCover(go, cover.canvas)))
         {
             s.Append(' ', depth * 2).Append(go.name).AppendLine(" (covered by " + cover.what + ")");
+            SkipTree(go, seen);
             return;
         }
-
-        seen.TryGetValue(go.name, out int n);
-        seen[go.name] = ++n;
 
         bool shown = IsShown(go) && !IsButtonLabel(go);
         if (shown)
@@ -563,16 +564,24 @@ public class PlayerConsole
             s.Append(' ', depth * 2).Append(name).AppendLine(Describe(go));
 
             // A window slid off the screen, a closed drawer: nothing of it is seen
-            if (IsOffScreen(go))
+            if (IsOffScreen(go) || (go.name == "NavDrawerPanel" && Manager<NavDrawer>.Instance != null && !Manager<NavDrawer>.Instance.isOpen))
+            {
+                SkipTree(go, seen);
                 return;
-            if (go.name == "NavDrawerPanel" && Manager<NavDrawer>.Instance != null && !Manager<NavDrawer>.Instance.isOpen)
-                return;
+            }
             depth++;
         }
 
         foreach (Transform child in go.transform.Cast<Transform>().ToArray())
             if (child.gameObject.activeInHierarchy)
                 ShowTree(child.gameObject, depth, s, counts, seen, cover);
+    }
+
+    /// <summary>What is under an object that is not shown still takes its numbers, as Find numbers every active object.</summary>
+    static void SkipTree(GameObject go, Dictionary<string, int> seen)
+    {
+        foreach (GameObject hidden in Walk(go, true).Skip(1))
+            seen[hidden.name] = seen.TryGetValue(hidden.name, out int n) ? n + 1 : 1;
     }
 
     static bool IsOffScreen(GameObject go)

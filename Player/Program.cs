@@ -60,7 +60,7 @@ public static class Program
                 }
             }
         }
-        catch (ArgumentException e)
+        catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException)
         {
             Console.Error.WriteLine(e.Message);
             Console.Error.WriteLine(Usage);

@@ -76,9 +76,9 @@ public class PanoramaSwitch : HoverableObject
 
     public void Home()
     {
-        Manager<AnalyticsManager>.Instance.VRImageEnd(ImageExitMode.MainMenuHotspot);
         if (Manager<PanoramaManager>.Instance.isSwitching)
             return;
+        Manager<AnalyticsManager>.Instance.VRImageEnd(ImageExitMode.MainMenuHotspot);
 
         Manager<PanoramaManager>.Instance.isSwitching = true;
 

@@ -72,6 +72,8 @@ public class ViewCheck : MonoBehaviour
     {
         if (Manager<PanoramaManager>.Instance.isSwitching)
         {
+            if (currentContainer != null)
+                currentContainer.OnHoverEnd.Invoke();
             currentContainer = null;
             CameraPointer.Instance.DisablePointer();
             return;
@@ -89,8 +91,10 @@ public class ViewCheck : MonoBehaviour
                 if (temp != null)
                 {
                     // New
-                    if (currentContainer == null)
+                    if (currentContainer != temp)
                     {
+                        if (currentContainer != null)
+                            currentContainer.OnHoverEnd.Invoke();
                         currentContainer = temp;
                         currentContainer.OnHoverEnter.Invoke();
 

@@ -150,7 +150,7 @@ public class Cache : Manager<Cache>
                 Debug.Log("Trying to create directory at:\n" + path);
             Directory.CreateDirectory(path);
         }
-        catch (AccessViolationException vEx)
+        catch (UnauthorizedAccessException vEx)
         {
             ErrorWindow.CreateErrorWindow("Disk Access Error", "There was an error writing to the disk.",
                 WindowCode.DiskAccessError, 100);
@@ -248,7 +248,7 @@ public class Cache : Manager<Cache>
             if (Path.GetFileName(directory).Equals("Unity"))
                 continue;
 
-            var files = Directory.GetFiles(directory);
+            var files = Directory.GetFiles(directory, "*", SearchOption.AllDirectories);
             foreach (var file in files)
                 try
                 {
@@ -290,7 +290,7 @@ public class Cache : Manager<Cache>
             if (Path.GetFileName(directory).Equals("Unity"))
                 continue;
 
-            var files = Directory.GetFiles(directory);
+            var files = Directory.GetFiles(directory, "*", SearchOption.AllDirectories);
             foreach (var file in files)
                 try
                 {

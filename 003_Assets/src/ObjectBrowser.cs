@@ -131,7 +131,7 @@ public bool IsTileActivated{
 			UnloadAllImages();
 		}
 
-		duoCamera.transform.rotation = new Quaternion();
+		duoCamera.transform.rotation = Quaternion.identity;
 		objectBrowserParent.SetActive(false);
 
 		IsBrowserActive = false;
@@ -213,6 +213,7 @@ public bool IsTileActivated{
 			BrowserTileActivator activator = oBTile.GetComponentInChildren<BrowserTileActivator>();
 
 			activator.ActivateTile();
+			Destroy(browserTile);
 
 			return;
 		}
@@ -297,6 +298,7 @@ public bool IsTileActivated{
 	}
 
 	void SetCurrentRows(){
+		StopAllCoroutines(); // the thumbnail loaders of the rows shown before
 		// Midden
 		if(currentRow != null){
 			currentRow.SetActive(true);

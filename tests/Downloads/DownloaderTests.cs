@@ -125,6 +125,12 @@ namespace Tests.Downloads
             Assert.False(finished);
             Assert.False(File.Exists(Path.Combine(folder, "sub", "a.txt")));
             Assert.Empty(Directory.GetFiles(folder, "*.tmp"));
+
+            // A malformed address throws from New; a downloader made on another thread after it still starts
+            Assert.Throws<UriFormatException>(() => Downloader.New(() => { }, e => { }, new DownloaderArgs("no address", s => { })));
+            Thread next = new Thread(() => Downloader.New(() => { }, e => { }, new DownloaderArgs(baseUrl + "a.txt", s => { }))) { IsBackground = true };
+            next.Start();
+            Assert.True(next.Join(5000), "Downloader.New blocked");
         }
 
         [Fact]

@@ -253,6 +253,14 @@ namespace Tests.Jobs
                 Assert.Equal("spherebackground.jpg", Manager<SphereBackgroundManager>.Instance.PanoRendererLeftEye.material.mainTexture.name);
                 Assert.True(File.Exists(Path.Combine(app.Data, "spherebackground.jpg")));
                 Assert.Contains("ContactWindowBackground color=#102030", Open(app, "NavContactButton"));
+
+                // Details without a menu background element are applied and cached on the next start
+                app.Edit(details, "<menubackground>\n    <timestamp>1718000000</timestamp>\n  </menubackground>\n", string.Empty);
+                app.Edit(details, "#102030", "#203040");
+                Menu(app.Start());
+                app.Wait(1);
+                Assert.Contains("ObjectWindowBackground color=#203040", app.Show());
+                Assert.DoesNotContain("menubackground", File.ReadAllText(Path.Combine(app.Data, "AppDetails.xml")));
             }
         }
 

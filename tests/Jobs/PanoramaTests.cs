@@ -280,8 +280,8 @@ namespace Tests.Jobs
             {
                 StringBuilder more = new StringBuilder();
                 for (int i = 20; i < 50; i++)
-                    more.AppendFormat("<object id=\"{0}\"><timestamp>1</timestamp><description>House {0}</description><vrcontent id=\"{0}00\"><timestamp>1</timestamp>" +
-                        "<stereoscopic>false</stereoscopic><extension>jpg</extension><description>Hall {0}</description></vrcontent></object>", i);
+                    more.AppendFormat("<object id=\"{0}\"><timestamp>1</timestamp><description>House {0}</description>" + (i == 49 ? string.Empty : "<vrcontent id=\"{0}00\"><timestamp>1</timestamp>" +
+                        "<stereoscopic>false</stereoscopic><extension>jpg</extension><description>Hall {0}</description></vrcontent>") + "</object>", i);
                 app.Edit(ObjectData, "</customer>", more + "</customer>");
                 string house29 = Path.Combine(app.Content, "0d5c1f7e-3a9b-4c2e-9f00-5a1b2c3d4e5f", "29");
                 Directory.CreateDirectory(house29);
@@ -322,6 +322,17 @@ namespace Tests.Jobs
                 Assert.Contains("looking at BrowserTile", app.Do("look House 29"));
                 app.RunUntil(() => Panorama.CurrentTile != null && !Panorama.IsLoadingContent, 10);
                 Assert.Contains("content 2900", app.Show());
+
+                // A house without VR content opens nothing
+                app.Start();
+                app.Do("tap CloseTutorialButton");
+                app.Do("tilt portrait");
+                app.Wait(0.1f);
+                int mark = app.Mark;
+                Assert.Contains("looking at BrowserTile", app.Do("look House 49"));
+                app.Wait(3);
+                Assert.Null(Panorama.CurrentTile);
+                Assert.DoesNotContain("NullReferenceException", app.Since(mark));
             }
         }
 

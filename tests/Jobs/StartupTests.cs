@@ -44,10 +44,19 @@ namespace Tests.Jobs
                 string api = Path.Combine(app.Content, "api", "0d5c1f7e-3a9b-4c2e-9f00-5a1b2c3d4e5f");
                 File.WriteAllText(Path.Combine(api, "getcontactdetails.xml"), "<data><timestamp>7</timest");
                 File.WriteAllText(Path.Combine(api, "getappdetails.xml"), "<data><error>Unknown customer id</error></data>");
+                File.WriteAllText(Path.Combine(app.Content, "Languages.xml"), "<data><timestamp>3</times");
                 app.Start();
 
                 Assert.Contains("Villa Zonneveld / € 250.000,-", app.Show());
+                Assert.Contains("CloseTutorialButton [button] \"Start\"", app.Show());
                 Assert.False(File.Exists(Path.Combine(app.Data, "ContactDetails.xml")));
+                Assert.DoesNotContain("InvalidOperationException", app.Output.ToString());
+
+                // A broken tile document on the next start: the cached one stays
+                File.WriteAllText(Path.Combine(api, "getobjectdata.xml"), "<data><customer><object id=\"12\">");
+                app.Start();
+                Assert.Contains("Villa Zonneveld / € 250.000,-", app.Show());
+                Assert.DoesNotContain("InvalidOperationException", app.Output.ToString());
             }
         }
 

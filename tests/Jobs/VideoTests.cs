@@ -144,6 +144,15 @@ namespace Tests.Jobs
             app.Do("magnet");
             app.Wait(1.5f);
             Assert.InRange(Position(app.Show()), 1, 1500);
+
+            // When it can no longer be played, the restart ends with the error
+            app.RunUntil(() => app.Show().Contains(", at its end"), 8);
+            File.WriteAllText(Path.Combine(app.Data, "13", "106_1440p_L.mp4"), "no movie");
+            app.Do("magnet");
+            app.RunUntil(() => app.Output.ToString().Contains("Video Error"));
+            app.Wait(1);
+            Assert.Contains("WindowHeaderText \"Error while playing video\"", app.Show());
+            Assert.False(Manager<VideoManager>.Instance.IsRestarting);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ public class DisableInteraction : MonoBehaviour
         Button nextButton = GetComponent<Button>();
         if (nextButton != null)
         {
-            nextButton.interactable = true;
+            nextButton.interactable = false;
         }
         else
         {

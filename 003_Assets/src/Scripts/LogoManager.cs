@@ -51,7 +51,7 @@ public class LogoManager : Manager<LogoManager>
             {
                 Debug.Log("Destroying Logo Asset");
             }
-            LogoHolders.Where(x => x != null).ToList().ForEach(x => {
+            LogoHolders.Where(x => x != null && x.sprite != null).ToList().ForEach(x => {
                 Destroy(x.sprite.texture);
                 x.sprite = null;
             });

@@ -650,6 +650,8 @@ public class PanoramaManager : Manager<PanoramaManager>
         {
             yield return vm.StartCoroutine(vm.Load(vrVideoTile.VideoLocalURL, vrVideoTile.Stereoscopic, string.Empty));
         }
+        if (!vm.Activated)
+            yield break;
 
         FinishUpLoading(vrVideoTile);
 

@@ -47,7 +47,7 @@ namespace PrivaNia.Downloads
             get
             {
                 float singleDownloadProgress = ((float) 1 / DownloadCount) * Current;
-                int activeFileProgress = CurrentProgress / DownloadCount;
+                float activeFileProgress = (float) CurrentProgress / DownloadCount;
 
                 float progress = singleDownloadProgress + (activeFileProgress * 0.01f);
                 return progress;
@@ -92,9 +92,14 @@ namespace PrivaNia.Downloads
             Downloaders.Add(downloader);
 
             downloader.Log("Starting downloader");
-            downloader.Start();
-            
-            initializationMutex.ReleaseMutex();
+            try
+            {
+                downloader.Start();
+            }
+            finally
+            {
+                initializationMutex.ReleaseMutex();
+            }
             return downloader;
         }
 
@@ -169,7 +174,7 @@ namespace PrivaNia.Downloads
                     
                     if (CancelExecutionOnError)
                     {
-                        Finish(false);
+                        Finish(false, error);
                         return;
                     }
                 }

@@ -380,10 +380,9 @@ public class ContactDetailsManager : MonoBehaviour
                     contactDetails = (Data)serializer.Deserialize(xmlReader);
                 }
             }
-            catch (XmlException e)
+            catch (InvalidOperationException e)
             {
                 Debug.LogError("XMLException in ContactDetails.xml:\n" + e.Message);
-                throw e;
             }
         }
         else

@@ -358,10 +358,17 @@ public class LanguageManager : MonoBehaviour
         XmlSerializer serializer = new XmlSerializer(typeof(Data));
         if (!string.IsNullOrEmpty(doc))
         {
-            using (StringReader reader = new StringReader(doc))
-            using (XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+            try
             {
-                returnLanguageData = (Data)serializer.Deserialize(xmlReader);
+                using (StringReader reader = new StringReader(doc))
+                using (XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+                {
+                    returnLanguageData = (Data)serializer.Deserialize(xmlReader);
+                }
+            }
+            catch (InvalidOperationException e)
+            {
+                Debug.LogError("Language document is not readable:\n" + e.Message);
             }
         }
         return returnLanguageData;

@@ -85,7 +85,7 @@ public class LanguageText : MonoBehaviour
             }
             else
             {
-                id = textComponent.text;
+                id = textComponent == null ? string.Empty : textComponent.text;
                 Debug.LogWarning("Language ID set to the text-content of " + this.name + " : <b>" + id + "</b>", this);
             }
         }
@@ -107,6 +107,11 @@ public class LanguageText : MonoBehaviour
     {
         LanguageManager.OnInitialize -= Initialize;
         LoadTxt();
+    }
+
+    public void OnDestroy()
+    {
+        LanguageManager.OnInitialize -= Initialize;
     }
 
     /// <summary>

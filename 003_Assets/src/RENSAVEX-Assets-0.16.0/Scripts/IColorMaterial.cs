@@ -24,7 +24,8 @@ public class IColorMaterial : MonoBehaviour
     public void Start()
     {
         InitializeColorComponent();
-        ChangeColor();
+        if (textComponent != null || imageComponent != null)
+            ChangeColor();
     }
 
     /// <summary> Initializes the ComponentType according to what type is set in the inspector. </summary>

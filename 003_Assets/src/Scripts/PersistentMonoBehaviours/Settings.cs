@@ -283,7 +283,7 @@ public class Settings : Manager<Settings>
 
         if (PlayerPrefs.HasKey("Headtracker"))
         {
-            CameraSwitcher.Headtracker tempHeadtracker = CameraSwitcher.Headtracker.VROne;
+            CameraSwitcher.Headtracker tempHeadtracker = (CameraSwitcher.Headtracker)Enum.Parse(typeof(CameraSwitcher.Headtracker), PlayerPrefs.GetString("Headtracker"));
 
             CameraSwitcher.CurrentHeadTracker = tempHeadtracker;
 

@@ -29,7 +29,8 @@ public class VRButtonMenu : MonoBehaviour
     public void Awake()
     {
         anim = GetComponent<Animator>();
-        ButtonCanvasGroup.GetComponentInChildren<CanvasGroup>();
+        if (ButtonCanvasGroup == null)
+            ButtonCanvasGroup = GetComponentInChildren<CanvasGroup>();
     }
 	
 	public void OnToggleMenu()

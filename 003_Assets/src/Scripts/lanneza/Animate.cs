@@ -90,7 +90,7 @@ namespace Lanneza
             animatingObjects.Add(obj, false);
 
 
-            if (distance < 1)
+            if (distance < 1 && rotationDifference < 1)
             {
                 Debug.Log("Don't animate, close enough");
                 animatingObjects[obj] = true;
@@ -118,9 +118,10 @@ namespace Lanneza
 
                 normalizedTime = Mathf.Clamp(normalizedTime, 0f, 1f);
 
-                // Fixes rotation bug when normalizedTime goes > 1!
-                if (Mathf.Approximately(normalizedTime, 1f))
-                    break;
+                // Fixes rotation bug when normalizedTime goes > 1! The last step lands on the target
+                bool done = Mathf.Approximately(normalizedTime, 1f);
+                if (done)
+                    percentage = 1;
 
 
                 // One simple straight forward animation
@@ -139,6 +140,9 @@ namespace Lanneza
                     else if (lookAtTarget != null)
                         AnimateWithLookAt(obj, newPosition, lookAtTarget, startPos, startRot, newRotation, lookatRotationDifference);
                 }
+
+                if (done)
+                    break;
 
                 currentAniTime += Time.deltaTime;
 

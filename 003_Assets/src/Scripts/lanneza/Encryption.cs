@@ -70,7 +70,7 @@ namespace Lanneza
                 memoryStream.Close();
                 cryptoStream.Close();
 
-                result = Encoding.UTF8.GetString(plainBytes, 0, readCount);
+                result = Encoding.UTF8.GetString(plainBytes, 0, readCount).TrimEnd('\0');
             }
             catch (Exception ex)
             {

@@ -132,6 +132,10 @@ public abstract class Tile : MonoBehaviour
             {
                 ShowLoadingIcon(false);
             }
+            else
+            {
+                IsInitializingThumbnail = false;
+            }
         }
         else
         {

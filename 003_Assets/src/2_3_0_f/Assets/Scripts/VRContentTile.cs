@@ -64,6 +64,7 @@ public abstract class VRContentTile : Tile
             }
             Downloads.DownloadStore.Denounce(resumedDownloader);
         }
+        associatedDownloader = null;
         SetUIAssets(IsContentCached ? PreloadingState.Available : PreloadingState.NotAvailable);
     }
 

@@ -134,7 +134,7 @@ public class AppDetails : MonoBehaviour
                         Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/spherebackground.jpg");
                     }
 
-                    if (localData.MenuBackground.Timestamp != webData.MenuBackground.Timestamp)
+                    if ((localData.MenuBackground != null ? localData.MenuBackground.Timestamp : null) != (webData.MenuBackground != null ? webData.MenuBackground.Timestamp : null))
                     {
                         Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/menubackground.jpg");
                     }
@@ -349,7 +349,7 @@ public class AppDetails : MonoBehaviour
             isUpToDate = false;
         }
 
-        if (localData.MenuBackground.Timestamp != webData.MenuBackground.Timestamp)
+        if ((localData.MenuBackground != null ? localData.MenuBackground.Timestamp : null) != (webData.MenuBackground != null ? webData.MenuBackground.Timestamp : null))
         {
             isUpToDate = false;
         }

@@ -70,8 +70,10 @@ public class VideoManager : Manager<VideoManager>
             }
         }
 
-        while (!firstFrameReady)
+        while (!firstFrameReady && mpc != null)
             yield return null;
+        if (mpc == null) // HandleError unloaded the player
+            yield break;
 
         VideoMediaUI.SetActive(true, true);
         

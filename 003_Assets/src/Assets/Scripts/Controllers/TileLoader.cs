@@ -18,13 +18,13 @@ public class TileLoader : MonoBehaviour {
 
         TileDocumentManager.Data tileData = Master.Instance.TileDocumentManager.TileDocumentData;
 
-        if (string.IsNullOrEmpty(tileData.Error) == false) {
+        if (tileData != null && string.IsNullOrEmpty(tileData.Error) == false) {
             if (Debug.isDebugBuild)
                 ErrorWindow.CreateErrorWindow("Data Error (Debug Build Only)", "Error in data:\n" + tileData.Error, WindowCode.CantDownloadContent, 100);
             return null;                
         }
 
-        if (tileData.Customer == null || tileData.Customer.Objects == null) {
+        if (tileData == null || tileData.Customer == null || tileData.Customer.Objects == null) {
             Debug.LogError("Null refs in either customer or objects");
             return null;
         }
@@ -68,7 +68,7 @@ public class TileLoader : MonoBehaviour {
     public bool VRImageAvailable(int objectID) {
         TileDocumentManager.Data tileData = Master.Instance.TileDocumentManager.TileDocumentData;
 
-        if (tileData == null || tileData.Customer == null || tileData.Customer.Objects.Count == 0)
+        if (tileData == null || tileData.Customer == null || tileData.Customer.Objects == null || tileData.Customer.Objects.Count == 0)
             return false;
 
         TileDocumentManager.ObjectCollection collection = tileData.Customer.Objects.FirstOrDefault(x => x.ID == objectID.ToString());
@@ -90,7 +90,7 @@ public class TileLoader : MonoBehaviour {
 
         List<Tile> tempList = new List<Tile>();
 
-        if (tileData == null) {
+        if (tileData == null || tileData.Customer == null) {
             Debug.LogError("Tile data is null!");
             return null;
         }

@@ -19,6 +19,10 @@ public class TileThumbnailHandler : MonoBehaviour {
         UIScaler.OnUIRescaling += ScaleHolderWithCanvas;
     }
 
+    public void OnDestroy() {
+        UIScaler.OnUIRescaling -= ScaleHolderWithCanvas;
+    }
+
     public void ScaleHolderWithCanvas() {
         if (holderCollider == null || holderTransform == null || Manager<MainUI>.Instance == null || Manager<MainUI>.Instance.UICanvas == null)
             return;

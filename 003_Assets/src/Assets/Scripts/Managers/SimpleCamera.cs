@@ -175,7 +175,7 @@ public class SimpleCamera : MonoBehaviour
         disabled = true;
         float currentTime = 0;
 
-        if (func != Func.Walk)
+        if (func != Func.Walk && Lookat != null)
         {
             pos = OrbitPositionInit(pos, rot);
         }
@@ -184,7 +184,7 @@ public class SimpleCamera : MonoBehaviour
         Debug.Log(string.Format("Animate from {0} to {1} in {2}s", transform.position, pos, time));
         while (currentTime <= time)
         {
-            float percentage = currentTime / time;
+            float percentage = time > 0 ? currentTime / time : 1;
             Vector3 newPos = Vector3.Lerp(startPos, pos, percentage);
             Quaternion newRot = Quaternion.Lerp(startRot, Quaternion.Euler(rot), percentage);
             transform.position = newPos;
@@ -214,7 +214,7 @@ public class SimpleCamera : MonoBehaviour
         float startFov = cameraComponent[0].fieldOfView;
         while (currentTime <= time)
         {
-            float percentage = currentTime / time;
+            float percentage = time > 0 ? currentTime / time : 1;
             float newZoom = Mathf.Lerp(startFov, to, percentage);
             cameraComponent.ForEach((Camera c) =>
             {
@@ -411,7 +411,7 @@ public class TopCam
 
     public void Init()
     {
-        distance = Vector3.Distance(controller.transform.position, controller.Lookat.position);
+        distance = controller.Lookat != null ? Vector3.Distance(controller.transform.position, controller.Lookat.position) : 0;
         desiredTargetPosition = controller.Lookat != null ? controller.Lookat.position : controller.transform.position;
         if (controller.Lookat != null)
             targetBasePosition = controller.Lookat.position;

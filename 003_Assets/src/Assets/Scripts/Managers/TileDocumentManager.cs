@@ -400,8 +400,8 @@ public class TileDocumentManager : MonoBehaviour
         }
         catch (Exception)
         {
-            Debug.LogWarning("throwing exception, can't read data from this document");
-            throw;
+            Debug.LogWarning("can't read data from this document");
+            return null;
         }
 
         if (obj.Customer != null)

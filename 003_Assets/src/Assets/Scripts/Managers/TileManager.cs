@@ -78,7 +78,7 @@ public class TileManager : MonoBehaviour {
 
     public bool TileListFilled {
         get {
-            if (ObjectTileList == null)
+            if (objectTileList == null || ObjectTileList.Count == 0)
                 return false;
             else
                 return true;
@@ -112,7 +112,7 @@ public class TileManager : MonoBehaviour {
     }
 
     public Tile GetFirstVRContentTile() {
-        Tile tile = VRImageTileList.First();
+        Tile tile = VRImageTileList.FirstOrDefault();
 
         if (tile == null)
             Debug.LogError("Error can't get first tile");
@@ -125,7 +125,7 @@ public class TileManager : MonoBehaviour {
     }
 
     public Tile GetOriginalObjectTile(Tile objectTile) {
-        return ObjectTileList.Where(x => x.ObjectID == objectTile.ObjectID).First();
+        return ObjectTileList.Where(x => x.ObjectID == objectTile.ObjectID).FirstOrDefault();
     }
 
     public Tile GetOriginalObjectTile(int objectID) {
@@ -163,7 +163,7 @@ public class TileManager : MonoBehaviour {
     public Tile GetNextTile(Tile current) {
         Tile tile = null;
 
-        if (current) {
+        if (current && vrContentTileList.Count > 0) {
             int currentIndex = -1;
 
             currentIndex = vrContentTileList.IndexOf(current) + 1;
@@ -181,7 +181,7 @@ public class TileManager : MonoBehaviour {
     public Tile GetPreviousTile(Tile current) {
         Tile tile = null;
 
-        if (current) {
+        if (current && vrContentTileList.Count > 0) {
             int currentIndex = int.MaxValue;
 
             currentIndex = vrContentTileList.IndexOf(current) - 1;

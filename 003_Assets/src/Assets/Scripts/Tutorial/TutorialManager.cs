@@ -30,6 +30,8 @@ public class TutorialManager : Manager<TutorialManager>
     public void StartTutorial()
     {
         tutorialParent.SetActive( true );
+        SwipeDetection.SwipeLeft -= NextSlide;
+        SwipeDetection.SwipeRight -= PreviousSlide;
         SwipeDetection.SwipeLeft += NextSlide;
         SwipeDetection.SwipeRight += PreviousSlide;
         SetSlide( 0 );

@@ -84,7 +84,7 @@ public class DebugWindowGeneration : MonoBehaviour
 	public void CreateWindowWithAddableText()
 	{
 		if( addableTextWindow != null )
-			Destroy( addableTextWindow.gameObject );
+			addableTextWindow.CloseWindow();
 		
 		addableTextWindow = Window.CreateWindow();
 		addableTextWindow.SetWindowInformation( Color.cyan, "I'm a window with addable text", string.Empty, 0, 1 );

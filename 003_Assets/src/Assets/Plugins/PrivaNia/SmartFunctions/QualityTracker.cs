@@ -46,8 +46,8 @@ public class QualityTracker
 		startTime = Time.realtimeSinceStartup;
 		while (true) {
 			fps = 1 / Time.deltaTime;
-			averageDeltaTime = (Time.realtimeSinceStartup - startTime) / frameCount; 
 			frameCount++;
+			averageDeltaTime = (Time.realtimeSinceStartup - startTime) / frameCount; 
 			if (fps < minFPS) {
 				minTiming = true;
 				minCounter++;

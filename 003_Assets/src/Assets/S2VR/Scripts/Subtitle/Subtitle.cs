@@ -128,9 +128,9 @@ public class Subtitle
             return;
 
         string[] blocks = Regex.Split(sourceString, "(?:\\n){2,}");
-        try
+        foreach (string block in blocks)
         {
-            foreach (string block in blocks)
+            try
             {
                 string[] lines = block.Split(System.Environment.NewLine.ToCharArray());
 
@@ -155,11 +155,11 @@ public class Subtitle
 
                 entries.Add(new SubEntry() { ID = id, StartTime = start, EndTime = end, Text = text });
             }
-        }
-        catch (System.Exception e)
-        {
-            if (UnityEngine.Debug.isDebugBuild)
-                UnityEngine.Debug.LogWarning("SourceString is unreadable\n" + e);
+            catch (System.Exception e)
+            {
+                if (UnityEngine.Debug.isDebugBuild)
+                    UnityEngine.Debug.LogWarning("SourceString is unreadable\n" + e);
+            }
         }
     }
 

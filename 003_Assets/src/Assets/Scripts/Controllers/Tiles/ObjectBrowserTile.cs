@@ -25,7 +25,8 @@ public class ObjectBrowserTile : Tile {
         originalObjectTile.ExecuteTile();
 
         Tile tile = Master.Instance.TileManager.GetFirstVRContentTile(originalObjectTile);
-        tile.LoadContent();
+        if (tile != null)
+            tile.LoadContent();
     }
 
     protected override void SetPreferredHeight() {

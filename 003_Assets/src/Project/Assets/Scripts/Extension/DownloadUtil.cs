@@ -27,7 +27,7 @@ public class DownloadUtil
 
         url = url.Replace(" ", "%20");
 
-        WWW textureWWW = new WWW(url);
+        using WWW textureWWW = new WWW(url);
 
         while (!textureWWW.isDone)
         {
@@ -132,6 +132,7 @@ public class DownloadUtil
                 if (timeout <= 0)
                 {
                     Debug.LogError("Timed out");
+                    status(DownloaderStatus.WebException);
                     yield break;
                 }
 
@@ -163,6 +164,8 @@ public class DownloadUtil
                 else
                 {
                     Debug.LogError(textureWWW.error);
+                    status(DownloaderStatus.WebException);
+                    yield break;
                 }
         }
 
@@ -204,6 +207,7 @@ public class DownloadUtil
                     if (timeout <= 0)
                     {
                         Debug.LogError("Timed out");
+                        status(DownloaderStatus.WebException);
                         yield break;
                     }
 
@@ -234,13 +238,12 @@ public class DownloadUtil
                 else
                 {
                     status(DownloaderStatus.WebException);
-                    break;
+                    yield break;
                 }
             }
-
-            status(DownloaderStatus.Success);
         }
-          
+
+        status(DownloaderStatus.Success);
     }
 
 
@@ -312,7 +315,7 @@ public static IEnumerator DownloadThumbnail(string url, RawImage thumbnailImage,
 
         if (!Application.isEditor) return false;
 
-        WWW textDocumentWWW = new WWW(url);
+        using WWW textDocumentWWW = new WWW(url);
 
         while (!textDocumentWWW.isDone)
         {

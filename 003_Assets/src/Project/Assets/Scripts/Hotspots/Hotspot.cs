@@ -521,8 +521,10 @@ public class Hotspot : HoverableObject
 
                 xw.WriteElementString("targetid", targetImageID.ToString());
                 xw.WriteElementString("text", WWW.EscapeURL(textContent));
+                xw.WriteElementString("url", WWW.EscapeURL(urlContent));
 
                 xw.WriteEndElement();
+                xw.Flush();
                 
                 return stream.ToString();
             }

@@ -111,6 +111,7 @@ public class ImageFadeSwitch : MonoBehaviour
         // Make sure the sizes are the same
         if (IsRectTransformEqual(Image1.rectTransform, Image2.rectTransform))
         {
+            readyToFade = true;
             return;
         }
 
@@ -172,6 +173,8 @@ public class ImageFadeSwitch : MonoBehaviour
         var opaque = new Color(1f, 1f, 1f, 1f);
         var visible = new Color(1f, 1f, 1f, 0f);
 
+        if (Image1 == null || Image2 == null)
+            return;
         if (IsFadingTo == null)
         {
             Image1.color = opaque;
