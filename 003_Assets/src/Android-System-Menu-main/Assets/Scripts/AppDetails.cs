@@ -134,7 +134,7 @@ public class AppDetails : MonoBehaviour
                         Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/spherebackground.jpg");
                     }
 
-                    if ((localData.MenuBackground != null ? localData.MenuBackground.Timestamp : null) != (webData.MenuBackground != null ? webData.MenuBackground.Timestamp : null))
+                    if (localData.MenuBackground.Timestamp != webData.MenuBackground.Timestamp)
                     {
                         Manager<Cache>.Instance.DeleteFile(Application.persistentDataPath + "/menubackground.jpg");
                     }
@@ -349,7 +349,7 @@ public class AppDetails : MonoBehaviour
             isUpToDate = false;
         }
 
-        if ((localData.MenuBackground != null ? localData.MenuBackground.Timestamp : null) != (webData.MenuBackground != null ? webData.MenuBackground.Timestamp : null))
+        if (localData.MenuBackground.Timestamp != webData.MenuBackground.Timestamp)
         {
             isUpToDate = false;
         }
@@ -448,7 +448,7 @@ public class AppDetails : MonoBehaviour
         [XmlElement(ElementName = "colors")]
         public Colors Colors;
         [XmlElement(ElementName = "menubackground")]
-        public MenuBackground MenuBackground;
+        public MenuBackground MenuBackground = new MenuBackground();
         [XmlElement(ElementName = "spherebackground")]
         public SphereBackground SphereBackground;
         [XmlElement(ElementName = "error")]
