@@ -209,7 +209,7 @@ public class MenuStates : Manager<MenuStates>
 		
 		while(time < navDrawer.AnimationTime)
 		{
-			float percentAnimation = animCurve.Evaluate(time);
+			float percentAnimation = animCurve.Evaluate(time / navDrawer.AnimationTime);
 			Vector2 newValue = Vector2.Lerp(startValue, endValue, percentAnimation);
 			window.anchoredPosition = newValue;
 			

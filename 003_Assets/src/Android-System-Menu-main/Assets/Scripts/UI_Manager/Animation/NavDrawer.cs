@@ -85,7 +85,7 @@ public class NavDrawer : Manager<NavDrawer>
 			}
 
 			// Calculate the lerping
-			float percentAnimation = animCurve.Evaluate(time);
+			float percentAnimation = animCurve.Evaluate(time / animationTime);
 			Vector2 newValue = Vector2.Lerp(startValue, endValue, percentAnimation);
 			mainWindowTransform.anchoredPosition = new Vector2(newValue.x, 0);
 
