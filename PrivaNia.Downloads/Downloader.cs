@@ -46,11 +46,10 @@ namespace PrivaNia.Downloads
         {
             get
             {
-                float singleDownloadProgress = ((float) 1 / DownloadCount) * Current;
+                float singleDownloadProgress = (1f / DownloadCount) * Current;
                 float activeFileProgress = (float) CurrentProgress / DownloadCount;
 
-                float progress = singleDownloadProgress + (activeFileProgress * 0.01f);
-                return progress;
+                return singleDownloadProgress + (activeFileProgress * 0.01f);
             }
         }
 

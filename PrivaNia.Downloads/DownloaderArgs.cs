@@ -29,13 +29,13 @@ namespace PrivaNia.Downloads
             TemporaryFilePath = temporaryFilePath;
         }
 
-        public DownloaderArgs(string localFilePath, string remoteURL, string temporaryFilePath, Action onSeparateDownloadFinishAction,  Mode mode = Mode.ToDisk) : this()
+        public DownloaderArgs(string localFilePath, string remoteURL, string temporaryFilePath, Action onSeparateDownloadFinishFileAction,  Mode mode = Mode.ToDisk) : this()
         {
             LocalFilePath = localFilePath;
             Mode = mode;
             RemoteURL = remoteURL;
             TemporaryFilePath = temporaryFilePath;
-            OnSeparateDownloadFinishFileAction = onSeparateDownloadFinishAction;
+            OnSeparateDownloadFinishFileAction = onSeparateDownloadFinishFileAction;
         }
     }
 }
