@@ -499,8 +499,7 @@ public class ContactDetailsManager : MonoBehaviour
         /// <returns>The contact details.</returns>
         public string GetContactDetails()
         {
-            var contactDetails = Companyname + "\n" + ContactPerson + "\n" + Streetname + "\n" + PostalCode + "\n" + City + "\n" + Country;
-            return contactDetails;
+            return Companyname + "\n" + ContactPerson + "\n" + Streetname + "\n" + PostalCode + "\n" + City + "\n" + Country;
         }
     }
 }

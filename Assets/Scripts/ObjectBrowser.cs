@@ -438,8 +438,7 @@ public bool IsTileActivated{
 	}
 
 	public ObjectRow GetRowByID(int id){
-		ObjectRow or = rows.Where(x => x.RowID == id).FirstOrDefault();
-		return or;
+		return rows.Where(x => x.RowID == id).FirstOrDefault();
 	}
 
 	public Tile GetBrowserTile(int objectID){ 

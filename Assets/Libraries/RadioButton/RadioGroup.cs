@@ -58,8 +58,7 @@ public class RadioGroup : MonoBehaviour
     /// <returns>Radiobutton which has been found</returns>
     private RadioButton GetRadioButton(string buttonName)
     {
-        var button = this.radioButtons.Where(x => x.RadioButtonName == buttonName).FirstOrDefault();
-        return button;
+        return this.radioButtons.Where(x => x.RadioButtonName == buttonName).FirstOrDefault();
     }
 
     /// <summary>

@@ -152,9 +152,7 @@ public class CameraContainer : MonoBehaviour
 
     public CameraHolder GetCamholderByName(string holderName)
     {
-        var camHolder = camHolderList.FirstOrDefault(x => x.SetupName.Equals(holderName));
-
-        return camHolder;
+        return camHolderList.FirstOrDefault(x => x.SetupName.Equals(holderName));
     }
 
     void SetVisibilityCameraSet(CameraHolder holder, bool value)

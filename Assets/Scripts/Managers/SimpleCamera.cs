@@ -203,8 +203,7 @@ public class SimpleCamera : MonoBehaviour
     Vector3 OrbitPositionInit(Vector3 pos, Vector3 rot)
     {
         Vector3 camToLookat = (pos - Lookat.position);
-        Vector3 newPos = Lookat.position - (Quaternion.Euler(rot) * Vector3.forward * camToLookat.magnitude);
-        return newPos;
+        return Lookat.position - (Quaternion.Euler(rot) * Vector3.forward * camToLookat.magnitude);
     }
 
     IEnumerator Zoomer(float to, float time)
@@ -389,8 +388,7 @@ public class OrbitCam
         Quaternion myQ = Quaternion.Lerp(controller.transform.rotation, usedDesired, Time.deltaTime * controller.damping);
         controller.transform.rotation = Quaternion.Euler(new Vector3(myQ.eulerAngles.x, myQ.eulerAngles.y, 0));
         Vector3 position = (desiredTargetPosition) - ((myQ) * Vector3.forward * distance);
-        Vector3 lerpVector = (position);
-        controller.transform.position = lerpVector;
+        controller.transform.position = position;
     }
 }
 
@@ -451,8 +449,7 @@ public class TopCam
             startPosition = null;
         }
         Vector3 position = (desiredTargetPosition) - ((controller.transform.rotation) * Vector3.forward * distance);
-        Vector3 lerpVector = (position);
-        controller.transform.position = lerpVector;
+        controller.transform.position = position;
     }
 }
 

@@ -107,8 +107,7 @@ public class TileManager : MonoBehaviour {
         if (VRImageTileList.Count == 0)
             return null;
 
-        Tile tile = VRImageTileList.FirstOrDefault();
-        return tile;
+        return VRImageTileList.FirstOrDefault();
     }
 
     public Tile GetFirstVRContentTile() {

@@ -53,16 +53,13 @@ public static class Extensions
     public static float ClampRotation(this float angle, float min, float max)
     {
         angle = NormalizeRotation(angle);
-        float clamped = Mathf.Clamp(angle, min, max);
-        angle = clamped;
-        return clamped;
+        return Mathf.Clamp(angle, min, max);
     }
 
     public static float Round(this float number, int decimals)
     {
         float multiply = Mathf.Pow(10, decimals);
-        float round = Mathf.Round(number * multiply) / multiply;
-        return round;
+        return Mathf.Round(number * multiply) / multiply;
     }
 
     public static string FormatPrice(this float number, int decimals = 0)

@@ -43,8 +43,7 @@ namespace Lanneza
                 }
             }
 
-            string result = Convert.ToBase64String(encrypted);
-            return result;
+            return Convert.ToBase64String(encrypted);
         }
 
         public static string Decrypt(this string text)

@@ -23,8 +23,7 @@ public class General
 
 	public static void OpenURL(string url, string title, bool newWindow = true)
 	{
-		string url2 = spaceRegex.Replace(url, @"%20");
-		Application.OpenURL(url2);
+		Application.OpenURL(spaceRegex.Replace(url, @"%20"));
 	}
 
 	public static List<T> GetAllClassesInChilds<T>(Transform parent) where T : class
