@@ -235,7 +235,7 @@ public class AppDetails : MonoBehaviour
         string menupath = Application.persistentDataPath + "/menubackground.jpg";
         string spherebackgroundpath = Application.persistentDataPath + "/spherebackground.jpg";
 
-        string weblation = Manager<Settings>.Instance.BaseURL + Manager<Settings>.Instance.AccountGUID + "/";
+        string webLocation = Manager<Settings>.Instance.BaseURL + Manager<Settings>.Instance.AccountGUID + "/";
 
         bool isLogoCached = Manager<Cache>.Instance.IsAvailableFromDisk(logoPath);
         bool isSplashScreenJpgCached = Manager<Cache>.Instance.IsAvailableFromDisk(splashpathJpg);
@@ -253,7 +253,7 @@ public class AppDetails : MonoBehaviour
             StartCoroutine(Manager<LogoManager>.Instance.GetAndSetLogo(logoPath, true));
         } else if (!isLogoCached && doesLogoExists && doesLogoExtensionExists)
         {
-            StartCoroutine(Manager<LogoManager>.Instance.GetAndSetLogo(weblation + "menulogo." + appData.Logo.Extension, false));
+            StartCoroutine(Manager<LogoManager>.Instance.GetAndSetLogo(webLocation + "menulogo." + appData.Logo.Extension, false));
         }
         else
         {

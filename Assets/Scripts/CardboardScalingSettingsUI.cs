@@ -110,13 +110,13 @@ public class CardboardScalingSettingsUI : MonoBehaviour
     /// <param name="newIndex">The index of the new selected value.</param>
     private void Call(int newIndex)
     {
-        Pair emumPairs = pairs[newIndex];
+        Pair selectedPair = pairs[newIndex];
 
         // Getting the VR window back at default size
-        CardboardScaler.ScalingPreset = emumPairs.ScalingPreset;
+        CardboardScaler.ScalingPreset = selectedPair.ScalingPreset;
 
         // make our toggle visible (only if VROneScaling is selected.)
-        this.vrOneDistortionToggle.gameObject.SetActive(emumPairs.ScalingPreset == CardboardScaler.CBScalingPreset.VROne);
+        this.vrOneDistortionToggle.gameObject.SetActive(selectedPair.ScalingPreset == CardboardScaler.CBScalingPreset.VROne);
 
         // Write to file
         Settings.SaveSettings();

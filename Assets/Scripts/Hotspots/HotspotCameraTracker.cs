@@ -7,11 +7,11 @@ using UnityEngine;
 /// </summary>
 public class HotspotCameraTracker : MonoBehaviour 
 {
-    private Camera mainCamera;
+    private Camera childCamera;
 
     private void Awake()
     {
-        mainCamera = GetComponent<Camera>();
+        childCamera = GetComponent<Camera>();
     }
 
     // Match the FOV of the main camera
@@ -19,6 +19,6 @@ public class HotspotCameraTracker : MonoBehaviour
     {
         if (Camera.main == null) return;
 
-        mainCamera.fieldOfView = Camera.main.fieldOfView;
+        childCamera.fieldOfView = Camera.main.fieldOfView;
     }
 }

@@ -354,7 +354,7 @@ public class TileDocumentManager : MonoBehaviour
                 cache.DeleteFile(localVRContent.CachedVRSoundPath);
             
             if (!string.IsNullOrEmpty(localVRContent.SubtitleTimestamp) && localVRContent.SubtitleTimestamp != webVRContent.SubtitleTimestamp)
-                cache.DeleteFile(localVRContent.CachedSubtitlePaths);
+                cache.DeleteFile(localVRContent.CachedSubtitlePath);
 
             if (!string.IsNullOrEmpty(localVRContent.TbeSoundTimestamp) && localVRContent.TbeSoundTimestamp != webVRContent.TbeSoundTimestamp)
                 cache.DeleteFile(localVRContent.CachedTBESoundPath);
@@ -633,7 +633,7 @@ public class TileDocumentManager : MonoBehaviour
             get { return string.Format("{0}/{1}/{2}.tbe", Application.persistentDataPath, collectionFolder, ID); }
         }
         
-        public string CachedSubtitlePaths
+        public string CachedSubtitlePath
         {
             get { return string.Format("{0}/{1}/{2}.srt", Application.persistentDataPath, collectionFolder, ID); }
         }

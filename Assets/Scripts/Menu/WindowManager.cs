@@ -89,9 +89,9 @@ public class WindowManager : MonoBehaviour
 
         windowList = windowList.OrderByDescending(x => x.WindowPriority).ToList();
 
-        foreach (Window go in windowList)
+        foreach (Window window in windowList)
         {
-            go.gameObject.SetActive(false);
+            window.gameObject.SetActive(false);
         }
 
         windowList.First().gameObject.SetActive(true);
@@ -128,9 +128,9 @@ public class WindowManager : MonoBehaviour
     [ContextMenu("Close All Windows")]
     public void CloseAllWindows()
     {
-        foreach (Window go in windowList)
+        foreach (Window window in windowList)
         {
-            go.CloseWindow();
+            window.CloseWindow();
         }
     }
 

@@ -139,13 +139,13 @@ public class Settings : Manager<Settings>
         LoadSettings();
 
         // Check to see if the app is running on a tablet (Used for loading the right TranslationTables)
-        IsTabletMode();
+        CheckTabletMode();
 
 
         SupportsGyroscope = SystemInfo.supportsGyroscope;
     }
 
-    private void IsTabletMode()
+    private void CheckTabletMode()
     {
         float dpi = DPI;
 

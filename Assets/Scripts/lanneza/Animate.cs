@@ -234,8 +234,8 @@ namespace Lanneza
 
             if (debug)
             {
-                bla = !bla;
-                Debug.DrawLine(oldPos, newPosition, bla ? Color.red : Color.blue, 5);
+                alternateDebugColor = !alternateDebugColor;
+                Debug.DrawLine(oldPos, newPosition, alternateDebugColor ? Color.red : Color.blue, 5);
             }
 
 
@@ -399,7 +399,7 @@ namespace Lanneza
         }
 
         private static bool debug = false;
-        private static bool bla = false;
+        private static bool alternateDebugColor = false;
 
 
     }

@@ -171,23 +171,23 @@ public class ImageFadeSwitch : MonoBehaviour
     void Reset ()
     {
         var opaque = new Color(1f, 1f, 1f, 1f);
-        var visible = new Color(1f, 1f, 1f, 0f);
+        var transparent = new Color(1f, 1f, 1f, 0f);
 
         if (Image1 == null || Image2 == null)
             return;
         if (IsFadingTo == null)
         {
             Image1.color = opaque;
-            Image2.color = visible;
+            Image2.color = transparent;
         }
         else if (IsFadingTo == Image1)
         {
             Image1.color = opaque;
-            Image2.color = visible; ;
+            Image2.color = transparent; ;
         }
         else if (IsFadingTo == Image2)
         {
-            Image1.color = visible;
+            Image1.color = transparent;
             Image2.color = opaque;
         }
 
