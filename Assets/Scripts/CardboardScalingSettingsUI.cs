@@ -28,7 +28,7 @@ public class CardboardScalingSettingsUI : MonoBehaviour
         for (int i = 0; i < enumArray.Length; i++)
         {
             int index = (int)enumArray.GetValue(i);
-            if (index == 11) continue;
+            if (index == (int)CardboardScaler.CBScalingPreset.CardboardV2) continue;
             Pair pair = new Pair
             {
                 ScalingPreset = (CardboardScaler.CBScalingPreset)index,
@@ -53,7 +53,7 @@ public class CardboardScalingSettingsUI : MonoBehaviour
         {
             int scale = PlayerPrefs.GetInt("CBScale");
 
-            if (scale == 11) scale = 8;
+            if (scale == (int)CardboardScaler.CBScalingPreset.CardboardV2) scale = (int)CardboardScaler.CBScalingPreset.Cardboard;
 
             // Get value
             Pair pair = this.pairs.First(p => (int)p.ScalingPreset == scale);

@@ -68,7 +68,7 @@ public class VRLoadingScreen : MonoBehaviour
 
     public void SetBlackScreenZeroAlpha()
     {
-        BlackLoadingImage.canvasRenderer.SetAlpha(0f);
+        BlackLoadingImage.canvasRenderer.SetAlpha(ZeroAlpha);
     }
 
     public void SetProgress(float progress)

@@ -258,8 +258,8 @@ public class Settings : Manager<Settings>
 
         if (scale != 0)
         {
-            if (scale == 11)
-                scale = 8;
+            if (scale == (int)CardboardScaler.CBScalingPreset.CardboardV2)
+                scale = (int)CardboardScaler.CBScalingPreset.Cardboard;
 
             CardboardScaler.ScalingPreset = (CardboardScaler.CBScalingPreset)scale;
         }

@@ -17,7 +17,7 @@ public class ButtonMenuFadeInState : StateMachineBehaviour
 			buttonMenu = animator.gameObject.GetComponent<VRButtonMenu>();
 		}
 
-		buttonMenu.ButtonCanvasGroup.alpha = 0.0f;
+		buttonMenu.ButtonCanvasGroup.alpha = beginAlpha;
 		buttonMenu.ButtonHolder.SetActive( true );
 		currentTime = 0.0f;
 	}
@@ -28,12 +28,12 @@ public class ButtonMenuFadeInState : StateMachineBehaviour
 	/// </summary>
 	public override void OnStateUpdate( Animator animator, AnimatorStateInfo stateInfo, int layerIndex )
 	{
-		if( buttonMenu != null && buttonMenu.ButtonCanvasGroup.alpha != 1.0f )
+		if( buttonMenu != null && buttonMenu.ButtonCanvasGroup.alpha != endAlpha )
 		{
 			currentTime += Time.deltaTime * 2.0f;
 			buttonMenu.ButtonCanvasGroup.alpha = Mathf.Lerp( beginAlpha, endAlpha, currentTime );
 		}
-		else if( buttonMenu.ButtonCanvasGroup.alpha == 1.0f )
+		else if( buttonMenu.ButtonCanvasGroup.alpha == endAlpha )
 		{
 			animator.SetTrigger( FadeEnd );
 		}
