@@ -163,7 +163,7 @@ public class TileLoader : MonoBehaviour {
     }
 
     private ObjectTile CreateObjectTile() {
-        GameObject prefab = Instantiate(objectTilePrefab) as GameObject;
+        GameObject prefab = Instantiate(objectTilePrefab);
         prefab.name = "ObjectTile";
         Transform tileParent = Master.Instance.TileManager.ObjectTileParent.transform;
         prefab.transform.SetParent(tileParent, false);
@@ -171,7 +171,7 @@ public class TileLoader : MonoBehaviour {
     }
 
     private VRImageTile CreateVRImageTile() {
-        GameObject prefab = Instantiate(vrImageTilePrefab) as GameObject;
+        GameObject prefab = Instantiate(vrImageTilePrefab);
         prefab.name = "VRImageTile";
         Transform tileParent = Master.Instance.TileManager.VRImageParent.transform;
         prefab.transform.SetParent(tileParent, false);
@@ -179,7 +179,7 @@ public class TileLoader : MonoBehaviour {
     }
 
     private VRVideoTile CreateVRVideoTile() {
-        GameObject prefab = Instantiate(vrVideoTilePrefab) as GameObject;
+        GameObject prefab = Instantiate(vrVideoTilePrefab);
         prefab.name = "VRVideoTile";
         Transform tileParent = Master.Instance.TileManager.VRImageParent.transform;
         prefab.transform.SetParent(tileParent, false);
